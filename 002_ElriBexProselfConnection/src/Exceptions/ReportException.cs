@@ -1,0 +1,37 @@
+namespace ElriBex.Proself.Connection.Exceptions
+{
+    public class ReportException : WebDAVMethodException
+    {
+        /// <summary>
+        /// A fixed name that showErrorMessage shows next to the request URI.
+        /// </summary>
+        public override string Method
+        {
+            get
+            {
+                return "REPORT";
+            }
+        }
+
+        public ReportException(string requestUri, string message, System.Exception innerException)
+            : base(requestUri, message, innerException)
+        {
+
+        }
+
+        public ReportException(string requestUri, string message)
+            : base(requestUri, message)
+        {
+
+        }
+
+        /// <summary>
+        /// No message is passed here, so Message is the framework's default exception text.
+        /// </summary>
+        public ReportException(string requestUri)
+            : base(requestUri)
+        {
+
+        }
+    }
+}

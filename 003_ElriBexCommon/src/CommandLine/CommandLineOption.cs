@@ -1,0 +1,9 @@
+namespace ElriBex.Common.CommandLine
+{
+	public class CommandLineOption
+	{
+		public CommandLineOption()
+		{
+		}
+	}
+}
