@@ -120,7 +120,7 @@ namespace ElriBex.Proself
 			/// <summary>
 			/// Lockはロックファイルの状態(変更は自分のみ可能)の状態
 			/// </summary>
-			Lock = 2			//  ロックファイル
+			Locked = 2			//  ロックファイル
 		}
 	}
 }

@@ -5,7 +5,7 @@ namespace ElriBex.Common.TaskSchedulers.Unmanaged.ComHelpers
     /// </summary>
     public enum HResult : int
     {
-        OK = 0,
+        Ok = 0,
         /// <summary>
         /// Success codes, like False, are non-negative, so test success with a value of zero or
         /// more, not equality with OK.

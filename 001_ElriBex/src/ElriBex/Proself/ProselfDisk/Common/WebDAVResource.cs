@@ -13,7 +13,7 @@ namespace ElriBex.Proself.ProselfDisk.Common{
 
 	using ElriBex.Common.Resource;
 	using ElriBex.Proself.Connection;
-	using ElriBex.Proself.Constants;
+	using static ElriBex.Proself.Constants;
 	using ElriBex.Proself.Connection.Container;
 	using ElriBex.Proself.Connection.Exceptions;
 	using ElriBex.Proself.ProselfDisk.Common.Util;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 
 using log4net;
-using ElriBex.Proself.Constants;
+using static ElriBex.Proself.Constants;
 using ElriBex.Proself.Connection;
 using ElriBex.Proself.Connection.Exceptions;
 using ElriBex.Proself.Connection.Container;
