@@ -40,7 +40,7 @@ namespace ElriBex.Tests.Connection
         public string Put(WebDAVConnection con, string name, byte[] body, string lockToken = null)
         {
             UploadThread ut = Upload(con, name, body, lockToken);
-            Assert.Empty(ut.Errors);
+            Assert.Null(ut.Errors);
             return "dav/" + FileServerProcess.User + "/" + name;
         }
 

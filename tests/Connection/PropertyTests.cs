@@ -123,7 +123,7 @@ namespace ElriBex.Tests.Connection
             string local = Path.Combine(fx.Server.Folder + "-local", "ver12-1.txt");
             DownloadThread dt = con.FileDownload(local, first.ProselfPath);
             Assert.True(dt.Thread.Join(60000));
-            Assert.Empty(dt.Errors);
+            Assert.Null(dt.Errors);
             Assert.Equal("one", File.ReadAllText(local));
         }
 
