@@ -4375,11 +4375,11 @@ namespace ElriBex.Proself.Connection
                 String s = response.Headers["X-NG-CHECK-WRITABLE"];
                 if (s != null && s == "false")
                 {
-                    writable = true;
+                    writable = false;
                 }
                 else
                 {
-                    writable = false;
+                    writable = true;
                 }
                 foreach (XmlNode n in xml.ChildNodes)
                 {

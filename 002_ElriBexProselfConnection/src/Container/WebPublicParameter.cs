@@ -198,7 +198,7 @@ namespace ElriBex.Proself.Connection.Container
 			{
 				return "http://jakarta.apache.org/slide/";
 			}
-			return "http://www.elribex.example/proself/";
+			return "http://www.elribex.co.jp/proself/";
 		}
 
 		/// <summary>
@@ -216,7 +216,7 @@ namespace ElriBex.Proself.Connection.Container
 						"publicfilenotvisible",
 						"publicsubfoldernotvisible",
 						"password",
-                        "publictype",
+                        "publicmode",
 						"sendmailafterdownload",
 						"_updateflg",
 						"public_mailauth_webpub_use",

@@ -174,18 +174,14 @@ namespace ElriBex.Proself.Connection.Thread
 		/// This sets a closed byte range, for example from 0 to 499 giving "bytes=0-499".
 		/// </summary>
 		public static void AddRange( HttpWebRequest req, long from,long to ) {
-			GetMethodInfo();
-
-			addRangeMethodInfo.Invoke( req, new object[] {"bytes",from.ToString(),to.ToString()} );
+			req.AddRange( from, to );
 		}
 
 		/// <summary>
-		/// The empty end string makes an open range, for example 500 giving "bytes=500-".
+		/// This sets an open range, for example from 500 giving "bytes=500-".
 		/// </summary>
 		public static void AddRange( HttpWebRequest req, long from ) {
-			GetMethodInfo();
-
-			addRangeMethodInfo.Invoke( req, new object[] {"bytes",from.ToString(),""} );
+			req.AddRange( from );
 		}
 
 		/// <summary>
