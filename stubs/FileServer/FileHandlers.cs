@@ -228,7 +228,16 @@ namespace FileServer
             }
             if (LockedBelow(key))
             {
-                return Send(423, null);
+                // a locked member of a folder fails the delete with 207, naming each locked member (RFC 4918 9.6.1)
+                List<string> tokens = IfTokens();
+                List<string> locked = store.Locks.Keys.Where(l => l.StartsWith(key + "/", StringComparison.Ordinal)
+                    && store.FindLock(l) != null && !tokens.Contains(store.Locks[l].Token)).ToList();
+                if (locked.Count == 0)
+                {
+                    return Send(423, null);
+                }
+                return SendXml(207, "<D:multistatus xmlns:D=\"DAV:\">" + string.Concat(locked.Select(l => "<D:response><D:href>"
+                    + Href(l, store.IsDir(l)) + "</D:href><D:status>" + StatusLine(423) + "</D:status></D:response>")) + "</D:multistatus>");
             }
             Remove(key);
             return Send(204, null);
@@ -265,6 +274,10 @@ namespace FileServer
                 return Send(423, null);
             }
             bool existed = store.Exists(dest);
+            if (!move && store.Quota >= 0 && store.Used(user) - Size(dest) + Size(key) > store.Quota)
+            {
+                return Send(507, null);
+            }
             if (existed)
             {
                 if ((req.Headers["Overwrite"] ?? "T").Trim().ToUpperInvariant() == "F")
@@ -299,6 +312,17 @@ namespace FileServer
             }
             store.ForgetOrMove(key, dest, !move);
             return Send(existed ? 204 : 201, null);
+        }
+
+        /// <summary>Bytes of a file or of all files below a folder; 0 when missing.</summary>
+        private long Size(string k)
+        {
+            string p = store.Physical(k);
+            if (store.IsDir(k))
+            {
+                return new DirectoryInfo(p).GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
+            }
+            return store.IsFile(k) ? new FileInfo(p).Length : 0;
         }
 
         private static void CopyTree(string from, string to)
