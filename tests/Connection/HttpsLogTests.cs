@@ -63,6 +63,7 @@ namespace ElriBex.Tests.Connection
             Assert.Contains("207 ", log);
             Assert.Contains("X-NG-Proself-Version: ", log);
             string basic = Convert.ToBase64String(Encoding.ASCII.GetBytes(FileServerProcess.User + ":" + FileServerProcess.Password));
+            Assert.Contains("\nAuthorization: XXXXXXXX", log);
             Assert.DoesNotContain(basic, log);
             Assert.DoesNotContain(FileServerProcess.Password, log);
         }

@@ -79,7 +79,10 @@ namespace ElriBex.Tests.Connection
         {
             WebDAVConnection con = fx.Connect();
             string file = fx.Put(con, "share8.txt", Encoding.ASCII.GetBytes("shared"));
-            Assert.NotNull(con.GetServerDefault(file, true));
+            ServerCoercionContainer defaults = con.GetServerDefault(file, true);
+            Assert.True(defaults.DefaultWebpubExpireFlg);
+            Assert.NotEqual("", defaults.DefaultWebpubExpire);
+            Assert.NotNull(defaults.ProselfVersion);
 
             WebPublicParameter param = new WebPublicParameter();
             param.IsExpire = true;
@@ -93,6 +96,10 @@ namespace ElriBex.Tests.Connection
             Assert.True(read.IsExpire);
             Assert.Equal(param.Expire, read.Expire);
             Assert.True(read.IsWebDelivery);
+
+            // a change keeps the address
+            read.Comment = "for carol";
+            Assert.Equal(address, con.FileSetWebPublic(file, read, true, true));
 
             con.FileCancelWebPublic(file, read);
             Assert.Equal("", con.GetWebPublicParameter(file).PublicAddress);
