@@ -15,10 +15,11 @@ namespace ElriBex.Tests.Shell
         const string Pac =
             "function FindProxyForURL(url, host) {\n" +
             "  if (host == \"via.example\") return \"PROXY a:8080; PROXY b:8080\";\n" +
+            "  if (host == \"one.example\") return \"PROXY c:3128\";\n" +
             "  return \"DIRECT\";\n}\n";
 
         [Fact]
-        public void PacFileSendsOneHostThroughTheFirstProxy()
+        public void PacFileGivesTheFirstProxyOfItsAnswer()
         {
             string pac = Path.Combine(Path.GetTempPath(), "shell-" + Path.GetRandomFileName() + ".pac");
             File.WriteAllText(pac, Pac);
@@ -26,6 +27,7 @@ namespace ElriBex.Tests.Shell
             {
                 string uri = new Uri(pac).AbsoluteUri;
                 Assert.Equal("a:8080", WinHTTP.GetProxyForUrlUsingPac("http://via.example/dav/alice/", uri));
+                Assert.Equal("c:3128", WinHTTP.GetProxyForUrlUsingPac("http://one.example/", uri));
                 Assert.Null(WinHTTP.GetProxyForUrlUsingPac("http://other.example/dav/alice/", uri));
             }
             finally
