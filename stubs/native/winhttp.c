@@ -178,14 +178,17 @@ int WinHttpGetProxyForUrl(void *handle, const gunichar2 *url16, WINHTTP_AUTOPROX
 	if (url == NULL || script == NULL) {
 		errno = ERROR_WINHTTP_UNABLE_TO_DOWNLOAD_SCRIPT;
 	} else {
+		static GMutex engine; /* libpacparser keeps one engine per process */
 		char *answer = NULL;
 		host = url_host(url);
+		g_mutex_lock(&engine);
 		if (pacparser_init() && pacparser_parse_pac_string(script))
 			answer = pacparser_find_proxy(url, host);
 		if (answer)
 			proxies = proxy_list(answer);
 		errno = answer ? 0 : ERROR_WINHTTP_BAD_AUTO_PROXY_SCRIPT;
 		pacparser_cleanup();
+		g_mutex_unlock(&engine);
 		g_free(host);
 	}
 	if (proxies) {
