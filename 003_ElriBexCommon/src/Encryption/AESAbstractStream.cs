@@ -152,7 +152,8 @@ namespace ElriBex.Common.Encryption
 						streamPosition += streamCount;
 						read += streamCount;
 						
-					}while(read < AESAbstractStream.BLOCK_BYTE_SIZE && streamCount > 0);
+					// 復号は最終ブロックまで最後の 1 ブロックを保留するため、初回に 2 ブロック未満だと 0 バイトを返し、呼び出し側は終端と見なしてしまう。
+					}while(read < AESAbstractStream.BLOCK_BYTE_SIZE * 2 && streamCount > 0);
 					streamBufferOffset = 0;
 
 					if(read > 0){

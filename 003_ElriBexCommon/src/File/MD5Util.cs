@@ -52,7 +52,7 @@ namespace ElriBex.Common.File
 			try{
 				MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 				fs = new FileStream( TrimGuardUtils.GuardPath(filePath), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-				fs.Lock(0,fs.Length);
+				// Mono の FileStream.Lock は書き込みロックを取るため、読み取り専用で開いたここでは失敗する。ロックはしない。
 				return md5.ComputeHash(fs);
 			}catch(Exception){
 				return null;
