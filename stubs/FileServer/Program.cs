@@ -55,6 +55,7 @@ namespace FileServer
 
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + int.Parse(args[0]) + "/");
+            listener.Prefixes.Add("http://localhost:" + int.Parse(args[0]) + "/");
             listener.Start();
             Console.WriteLine("FileServer listening on 127.0.0.1:" + args[0] + ", folder " + store.Root);
             while (listener.IsListening)

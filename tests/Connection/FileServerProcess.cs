@@ -45,7 +45,7 @@ namespace ElriBex.Tests.Connection
         public string StartTls()
         {
             string pem = Path.Combine(Folder, "..", Path.GetFileName(Folder) + ".pem");
-            Start("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=127.0.0.1 -keyout \"" + pem + "\" -out \"" + pem + "\"").WaitForExit();
+            Start("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=127.0.0.1 -addext subjectAltName=DNS:localhost,IP:127.0.0.1 -keyout \"" + pem + "\" -out \"" + pem + "\"").WaitForExit();
             TlsPort = FreePort();
             front = Start("socat", "OPENSSL-LISTEN:" + TlsPort + ",bind=127.0.0.1,reuseaddr,fork,verify=0,cert=" + pem + " TCP:127.0.0.1:" + Port);
             WaitForPort(TlsPort);

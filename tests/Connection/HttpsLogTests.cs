@@ -25,7 +25,8 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void SelfSignedServerIsRefusedUntilItsRootIsAccepted()
         {
-            string https = fx.Server.TlsPort == 0 ? fx.Server.StartTls() : "https://127.0.0.1:" + fx.Server.TlsPort;
+            // by name: the policy is kept per host in a static table, which the other tests fill for 127.0.0.1
+            string https = (fx.Server.TlsPort == 0 ? fx.Server.StartTls() : "https://127.0.0.1:" + fx.Server.TlsPort).Replace("127.0.0.1", "localhost");
             CustomCertificatePolicy policy = new CustomCertificatePolicy();
             policy.ServerURL = https;
             WebDAVConnection con = new WebDAVConnection(policy, new LogManager(), "HttpsLogTests");
