@@ -10,6 +10,9 @@ using Xunit;
 
 namespace ElriBex.Tests.Connection
 {
+    // In the collection of the other connection tests: the library keeps one certificate policy per host for the
+    // whole process, so connections to 127.0.0.1 made in parallel would replace the HTTPS test's policy.
+    [Collection("ConnectionJobs")]
     public class TransferTests : IClassFixture<ServerFixture>, IDisposable
     {
         private readonly ServerFixture fixture;
