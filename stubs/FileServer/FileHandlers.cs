@@ -92,10 +92,6 @@ namespace FileServer
             }
             using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
             {
-                if (start == 0)
-                {
-                    fs.SetLength(0);
-                }
                 fs.Seek(start, SeekOrigin.Begin);
                 if (whole != null)
                 {
@@ -113,6 +109,7 @@ namespace FileServer
                     }
                     Drain();
                 }
+                // parts may come in any order; the one that reaches the end sets the length
                 if (end + 1 >= total)
                 {
                     fs.SetLength(total);
