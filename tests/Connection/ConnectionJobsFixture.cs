@@ -7,7 +7,10 @@ using Xunit;
 
 namespace ElriBex.Tests.Connection
 {
-    /// <summary>One storage-server stand-in shared by the tests of jobs 7-16, which run one after another.</summary>
+    /// <summary>
+    /// One storage-server stand-in shared by the tests of jobs 7-16. The collection runs the connection tests one
+    /// after another: the library keeps its certificate policy per host, process-wide.
+    /// </summary>
     public sealed class ConnectionJobsFixture : IDisposable
     {
         public const int Quota = 100000;
