@@ -6,9 +6,10 @@ using ElriBex.Common.TaskSchedulers.Unmanaged.ComHelpers;
 namespace ElriBex.Common.TaskSchedulers.Interop
 {
     /// <summary>
-    /// Enumerates stored work item names. Declared without ComImport, so the Guid and layout must
-    /// match the native interface exactly.
+    /// Enumerates stored work item names. The Guid and layout must match the native interface
+    /// exactly.
     /// </summary>
+    [ComImport]
     [Guid("148BD528-A2AB-11CE-B11F-00AA00530503")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     interface IEnumWorkItems

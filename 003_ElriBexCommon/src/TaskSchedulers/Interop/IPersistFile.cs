@@ -6,6 +6,7 @@ namespace ElriBex.Common.TaskSchedulers.Interop
     /// <summary>
     /// Used to save a task to its job file; without Save the task's changes are not persisted.
     /// </summary>
+    [ComImport]
     [Guid("0000010b-0000-0000-C000-000000000046")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     interface IPersistFile

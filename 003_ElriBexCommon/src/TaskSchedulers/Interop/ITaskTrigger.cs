@@ -6,8 +6,9 @@ using ElriBex.Common.TaskSchedulers.Unmanaged.ComHelpers;
 namespace ElriBex.Common.TaskSchedulers.Interop
 {
     /// <summary>
-    /// Declared without ComImport, so the Guid and member order must match the native layout.
+    /// The Guid and member order must match the native layout.
     /// </summary>
+    [ComImport]
     [Guid("148BD52B-A2AB-11CE-B11F-00AA00530503")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     interface ITaskTrigger
