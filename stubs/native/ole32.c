@@ -393,7 +393,7 @@ static int trigger_times(const TASK_TRIGGER *t, int64_t from, int64_t to, int64_
         last_day = days_from_civil(t->wEndYear, t->wEndMonth, t->wEndDay);
     if (t->TriggerType == TT_ONCE) last_day = start_day;
     int repeat = t->MinutesInterval > 0 && t->MinutesDuration > 0;
-    int64_t first_day = from / 86400 - (repeat ? t->MinutesDuration / 1440 + 1 : 0);
+    int64_t first_day = (from >= 0 ? from / 86400 : -((-from + 86399) / 86400)) - (repeat ? t->MinutesDuration / 1440 + 1 : 0);
     if (first_day < start_day) first_day = start_day;
     for (int64_t day = first_day; day <= last_day && n < max; day++) {
         int64_t base = day * 86400 + t->wStartHour * 3600 + t->wStartMinute * 60;
