@@ -52,7 +52,10 @@ namespace ElriBex.Common.File
 			try{
 				MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 				fs = new FileStream( TrimGuardUtils.GuardPath(filePath), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-				// Mono の FileStream.Lock は書き込みロックを取るため、読み取り専用で開いたここでは失敗する。ロックはしない。
+				// Mono の FileStream.Lock は書き込みロックを取るため、読み取り専用で開いたここでは失敗する。Mono ではロックしない。
+				if(Type.GetType("Mono.Runtime") == null){
+					fs.Lock(0,fs.Length);
+				}
 				return md5.ComputeHash(fs);
 			}catch(Exception){
 				return null;
