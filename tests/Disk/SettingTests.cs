@@ -17,6 +17,8 @@ namespace ElriBex.Tests.Disk
 
         public SettingTests()
         {
+            // A program using the library loads its messages first (SetUICulture does it too).
+            Constants.LoadResource();
             Directory.CreateDirectory(dir);
         }
 
