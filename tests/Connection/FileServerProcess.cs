@@ -35,7 +35,7 @@ namespace ElriBex.Tests.Connection
             Folder = Path.Combine(Path.GetTempPath(), "fileserver-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             Port = FreePort();
-            string exe = Path.Combine(Path.GetDirectoryName(typeof(FileServerProcess).Assembly.Location), "FileServer.exe");
+            string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(FileServerProcess).Assembly.CodeBase).LocalPath), "FileServer.exe");
             string args = "\"" + exe + "\" " + Port + " \"" + Folder + "\" " + User + ":" + Password + " bob:builder " + string.Join(" ", options);
             server = Start("mono", args);
             WaitForPort(Port);
