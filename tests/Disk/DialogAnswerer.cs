@@ -20,8 +20,12 @@ namespace ElriBex.Tests.Disk
         /// <summary>Captions of the answered forms, in order.</summary>
         public List<string> Captions = new List<string>();
 
+        /// <summary>What is done with each new form; may be replaced while running.</summary>
+        public Action<Form> Answer;
+
         public DialogAnswerer(Action<Form> answer)
         {
+            Answer = answer;
             thread = new Thread(() =>
             {
                 while (!stop)
@@ -34,7 +38,8 @@ namespace ElriBex.Tests.Disk
                     {
                         seen.Add(f);
                         lock (Captions) Captions.Add(f.Text);
-                        try { f.BeginInvoke((MethodInvoker)(() => answer(f))); }
+                        Action<Form> a = Answer;
+                        try { f.BeginInvoke((MethodInvoker)(() => a(f))); }
                         catch (InvalidOperationException) { }
                     }
                 }

@@ -9,7 +9,7 @@ namespace ElriBex.Tests.Disk
 {
     /// <summary>DAVSetting.GetServerRoot against the storage-server stand-in, with its login dialog and certificate prompt.</summary>
     [Collection("Disk application data")]
-    public class ServerRootTests : IClassFixture<ServerRootTests.Server>
+    public class ServerRootTests : IClassFixture<ServerRootTests.Server>, IDisposable
     {
         public sealed class Server : IDisposable
         {
@@ -18,10 +18,17 @@ namespace ElriBex.Tests.Disk
         }
 
         private readonly FileServerProcess server;
+        // Closes any dialog a test does not answer itself, so that none can hang.
+        private readonly DialogAnswerer dialogs = new DialogAnswerer(f => f.Close());
 
         public ServerRootTests(Server fixture)
         {
             server = fixture.Process;
+        }
+
+        public void Dispose()
+        {
+            dialogs.Dispose();
         }
 
         /// <summary>A setting for the stand-in's ${user} home, with or without a stored login.</summary>
@@ -53,23 +60,20 @@ namespace ElriBex.Tests.Disk
             string[] passwords = { "wrong", FileServerProcess.Password };
             int asked = 0;
             bool retryShown = false;
-            using (new DialogAnswerer(f =>
+            dialogs.Answer = f =>
             {
                 retryShown = f.Controls.OfType<Label>().First().Visible;
                 DialogAnswerer.Login(f, FileServerProcess.User, passwords[asked++]);
-            }))
-            {
-                Assert.Equal(server.BaseUrl + "/", s.GetServerRoot());
-            }
+            };
+            Assert.Equal(server.BaseUrl + "/", s.GetServerRoot());
             Assert.Equal(2, asked);
             Assert.True(retryShown);
             Assert.Equal(FileServerProcess.User + "/" + FileServerProcess.Password, s.AuthInfo.UsrAcc + "/" + s.AuthInfo.Password);
             Assert.False(s.IsAuthentication);
 
-            using (new DialogAnswerer(f => DialogAnswerer.Click(f, DialogResult.Cancel)))
-            {
-                Assert.Null(Setting(server.BaseUrl, false).GetServerRoot());
-            }
+            dialogs.Answer = f => DialogAnswerer.Click(f, DialogResult.Cancel);
+            Assert.Null(Setting(server.BaseUrl, false).GetServerRoot());
+            Assert.Equal(3, dialogs.Captions.Count);
         }
 
         [Fact]
@@ -77,11 +81,9 @@ namespace ElriBex.Tests.Disk
         {
             string https = server.StartTls();
             DAVSetting s = Setting(https, true);
-            using (DialogAnswerer answerer = new DialogAnswerer(f => DialogAnswerer.Click(f, DialogResult.Yes)))
-            {
-                Assert.Equal(https + "/", s.GetServerRoot());
-                Assert.Single(answerer.Captions);
-            }
+            dialogs.Answer = f => DialogAnswerer.Click(f, DialogResult.Yes);
+            Assert.Equal(https + "/", s.GetServerRoot());
+            Assert.Single(dialogs.Captions);
             Assert.True(s.Policy.UntrustRoot);
         }
     }
