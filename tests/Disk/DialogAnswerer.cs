@@ -39,7 +39,7 @@ namespace ElriBex.Tests.Disk
                         seen.Add(f);
                         lock (Captions) Captions.Add(f.Text);
                         Action<Form> a = Answer;
-                        try { f.BeginInvoke((MethodInvoker)(() => a(f))); }
+                        try { f.BeginInvoke((MethodInvoker)(() => { try { a(f); } catch (Exception) { f.Close(); } })); }
                         catch (InvalidOperationException) { }
                     }
                 }
