@@ -8,8 +8,9 @@ using Xunit;
 namespace ElriBex.Tests.Connection
 {
     /// <summary>
-    /// One storage-server stand-in shared by the tests of jobs 7-16. The collection runs the connection tests one
-    /// after another: the library keeps its certificate policy per host, process-wide.
+    /// One storage-server stand-in (quota 100000 bytes, "exe" refused) shared by the connection tests, and one per class
+    /// of the disk tests that need a server. The collection runs the connection tests one after another: the library
+    /// keeps its certificate policy per host, process-wide.
     /// </summary>
     public sealed class ConnectionJobsFixture : IDisposable
     {
@@ -19,23 +20,28 @@ namespace ElriBex.Tests.Connection
 
         public ConnectionJobsFixture()
         {
-            Server = new FileServerProcess("--quota", Quota.ToString());
+            Server = new FileServerProcess("--quota", Quota.ToString(), "--refuse", "exe");
         }
 
-        /// <summary>A connection logged in as a caller makes one: policy for the server, credentials, OPTIONS first.</summary>
+        /// <summary>The setting's address, e.g. http://127.0.0.1:PORT/dav/${user}/</summary>
+        public string FullPath
+        {
+            get { return Server.BaseUrl + "/dav/${user}/"; }
+        }
+
+        /// <summary>
+        /// A connection set up as DAVSetting.GetServerRoot does: policy for the setting's address, credentials,
+        /// IsDAVServer, then paths below the server root.
+        /// </summary>
         public WebDAVConnection Connect(string user = FileServerProcess.User, string password = FileServerProcess.Password)
         {
-            return Connect(Server.BaseUrl, user, password);
-        }
-
-        public static WebDAVConnection Connect(string baseUrl, string user, string password)
-        {
+            ElriBex.Proself.ProselfDisk.Common.Constants.SetUICulture();
             CustomCertificatePolicy policy = new CustomCertificatePolicy();
-            policy.ServerURL = baseUrl;
+            policy.ServerURL = FullPath;
             WebDAVConnection con = new WebDAVConnection(policy, new LogManager(), "ConnectionJobs");
             con.AddCredential(user, password);
-            con.RequestServer = baseUrl;
-            Assert.True(con.IsDAVServer(baseUrl + "/dav/" + user + "/"));
+            Assert.True(con.IsDAVServer(FullPath));
+            con.RequestServer = Server.BaseUrl;
             return con;
         }
 
@@ -49,12 +55,30 @@ namespace ElriBex.Tests.Connection
 
         public UploadThread Upload(WebDAVConnection con, string name, byte[] body, string lockToken)
         {
-            string local = Path.Combine(Server.Folder + "-local", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.GetDirectoryName(local));
-            File.WriteAllBytes(local, body);
+            string local = Write(Path.Combine(Server.Folder + "-local", Guid.NewGuid().ToString("N")), body);
             UploadThread ut = con.FileUpload(local, Server.HomeUrl + name, 0, false, lockToken, "ja");
             Assert.True(ut.Thread.Join(60000));
             return ut;
+        }
+
+        /// <summary>Writes a file straight into alice's home on the server's disk.</summary>
+        public string PutOnDisk(string relative, byte[] body)
+        {
+            return Write(Path.Combine(Server.HomeFolder, relative), body);
+        }
+
+        private static string Write(string path, byte[] body)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, body);
+            return path;
+        }
+
+        public static byte[] Bytes(int count, int seed)
+        {
+            byte[] b = new byte[count];
+            new Random(seed).NextBytes(b);
+            return b;
         }
 
         public void Dispose()

@@ -9,12 +9,12 @@ namespace ElriBex.Tests.Connection
     // In the collection of the other connection tests: the library keeps one certificate policy per host for the
     // whole process, so connections to 127.0.0.1 made in parallel would replace the HTTPS test's policy.
     [Collection("ConnectionJobs")]
-    public class FileOperationTests : IClassFixture<ServerFixture>
+    public class FileOperationTests
     {
-        private readonly ServerFixture fixture;
+        private readonly ConnectionJobsFixture fixture;
         private readonly WebDAVConnection con;
 
-        public FileOperationTests(ServerFixture fixture)
+        public FileOperationTests(ConnectionJobsFixture fixture)
         {
             this.fixture = fixture;
             this.con = fixture.Connect();
@@ -40,8 +40,8 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void CopyMoveAndRemove()
         {
-            fixture.Put("ops/one.txt", new byte[] { 1 });
-            fixture.Put("ops/two.txt", new byte[] { 2 });
+            fixture.PutOnDisk("ops/one.txt", new byte[] { 1 });
+            fixture.PutOnDisk("ops/two.txt", new byte[] { 2 });
 
             Assert.True(con.FileCopy("dav/alice/ops/one.txt", "dav/alice/ops/copy.txt", false));
             Assert.True(con.FileMove("dav/alice/ops/copy.txt", "dav/alice/ops/moved.txt"));
@@ -57,8 +57,8 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void CopyMoveAndRemoveFailuresCarryTheirMessages()
         {
-            fixture.Put("fail/one.txt", new byte[] { 1 });
-            fixture.Put("fail/two.txt", new byte[] { 2 });
+            fixture.PutOnDisk("fail/one.txt", new byte[] { 1 });
+            fixture.PutOnDisk("fail/two.txt", new byte[] { 2 });
 
             WebDAVException copy = Assert.Throws<WebDAVException>(() => con.FileCopy("dav/alice/fail/one.txt", "dav/alice/fail/two.txt", false));
             Assert.Equal(ResourceMessage.GetMessage(typeof(WebDAVConnection), 23), copy.Message);

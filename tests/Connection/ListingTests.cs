@@ -12,12 +12,12 @@ namespace ElriBex.Tests.Connection
     // In the collection of the other connection tests: the library keeps one certificate policy per host for the
     // whole process, so connections to 127.0.0.1 made in parallel would replace the HTTPS test's policy.
     [Collection("ConnectionJobs")]
-    public class ListingTests : IClassFixture<ServerFixture>
+    public class ListingTests
     {
-        private readonly ServerFixture fixture;
+        private readonly ConnectionJobsFixture fixture;
         private readonly WebDAVConnection con;
 
-        public ListingTests(ServerFixture fixture)
+        public ListingTests(ConnectionJobsFixture fixture)
         {
             this.fixture = fixture;
             this.con = fixture.Connect();
@@ -26,8 +26,8 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void FileListHoldsFilesFoldersAndNamesWithSpacesAndJapanese()
         {
-            fixture.Put("list/file.txt", new byte[] { 1, 2, 3 });
-            fixture.Put("list/a b 日本語.txt", new byte[] { 4 });
+            fixture.PutOnDisk("list/file.txt", new byte[] { 1, 2, 3 });
+            fixture.PutOnDisk("list/a b 日本語.txt", new byte[] { 4 });
             Directory.CreateDirectory(Path.Combine(fixture.Server.HomeFolder, "list", "sub"));
             bool writable;
 
@@ -56,7 +56,7 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void PropertiesOfFilesAndFolders()
         {
-            fixture.Put("props/data.bin", new byte[] { 1, 2, 3, 4, 5 });
+            fixture.PutOnDisk("props/data.bin", new byte[] { 1, 2, 3, 4, 5 });
             string folder = "dav/alice/props";
             string file = folder + "/data.bin";
 
@@ -86,14 +86,14 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void FileSizeAsksWhetherAnUploadFitsTheQuota()
         {
-            fixture.Put("size/ten.bin", new byte[10]);
+            fixture.PutOnDisk("size/ten.bin", new byte[10]);
             string file = "dav/alice/size/ten.bin";
 
             Assert.Equal(10, con.GetFileSize(file, 100));
-            Assert.Throws<InsufficientStorageException>(() => con.GetFileSize(file, ServerFixture.Quota + 1));
+            Assert.Throws<InsufficientStorageException>(() => con.GetFileSize(file, ConnectionJobsFixture.Quota + 1));
             string[] quota = con.GetQuotaString("dav/alice/size").Split('/');
             Assert.True(long.Parse(quota[0]) >= 10);
-            Assert.Equal(ServerFixture.Quota.ToString(), quota[1]);
+            Assert.Equal(ConnectionJobsFixture.Quota.ToString(), quota[1]);
         }
 
         private static XmlDocument Load(Stream s)

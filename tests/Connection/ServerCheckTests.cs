@@ -8,11 +8,11 @@ namespace ElriBex.Tests.Connection
     // In the collection of the other connection tests: the library keeps one certificate policy per host for the
     // whole process, so connections to 127.0.0.1 made in parallel would replace the HTTPS test's policy.
     [Collection("ConnectionJobs")]
-    public class ServerCheckTests : IClassFixture<ServerFixture>
+    public class ServerCheckTests
     {
-        private readonly ServerFixture fixture;
+        private readonly ConnectionJobsFixture fixture;
 
-        public ServerCheckTests(ServerFixture fixture)
+        public ServerCheckTests(ConnectionJobsFixture fixture)
         {
             this.fixture = fixture;
         }

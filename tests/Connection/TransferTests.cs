@@ -13,13 +13,13 @@ namespace ElriBex.Tests.Connection
     // In the collection of the other connection tests: the library keeps one certificate policy per host for the
     // whole process, so connections to 127.0.0.1 made in parallel would replace the HTTPS test's policy.
     [Collection("ConnectionJobs")]
-    public class TransferTests : IClassFixture<ServerFixture>, IDisposable
+    public class TransferTests : IDisposable
     {
-        private readonly ServerFixture fixture;
+        private readonly ConnectionJobsFixture fixture;
         private readonly WebDAVConnection con;
         private readonly string local = Path.Combine(Path.GetTempPath(), "transfer-" + Guid.NewGuid().ToString("N"));
 
-        public TransferTests(ServerFixture fixture)
+        public TransferTests(ConnectionJobsFixture fixture)
         {
             this.fixture = fixture;
             this.con = fixture.Connect();
@@ -64,7 +64,7 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void UploadWholeDividedAndResumed()
         {
-            byte[] body = ServerFixture.Bytes(2500, 1);
+            byte[] body = ConnectionJobsFixture.Bytes(2500, 1);
             string file = Local("data.bin", body);
 
             NoErrors(Wait(con.FileUpload(file, fixture.Server.HomeUrl + "up/whole.bin", 0, false, null, null)));
@@ -84,7 +84,7 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void EncryptedUploadIsStoredEncryptedAndDownloadsAsTheOriginal()
         {
-            byte[] body = ServerFixture.Bytes(1000, 2);
+            byte[] body = ConnectionJobsFixture.Bytes(1000, 2);
             con.EncryptKey = "key-of-the-test";
 
             NoErrors(Wait(con.FileUpload(Local("plain.bin", body), fixture.Server.HomeUrl + "up/crypt.bin", 0, false, null, null)));
@@ -103,7 +103,7 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void UploadToALockedFileNeedsItsToken()
         {
-            string file = Local("lock.bin", ServerFixture.Bytes(100, 3));
+            string file = Local("lock.bin", ConnectionJobsFixture.Bytes(100, 3));
             NoErrors(Wait(con.FileUpload(file, fixture.Server.HomeUrl + "up/locked.bin", 0, false, null, null)));
             LockDiscovery lockDiscovery;
             Assert.True(con.FileLock("dav/alice/up/locked.bin", 60, null, out lockDiscovery));
@@ -121,7 +121,7 @@ namespace ElriBex.Tests.Connection
             Assert.IsType<PutException>(refused);
             Assert.Equal(string.Format(ResourceMessage.GetMessage(typeof(UploadThread), 4), "exe"), refused.Message);
 
-            string big = Local("big.bin", new byte[ServerFixture.Quota + 1]);
+            string big = Local("big.bin", new byte[ConnectionJobsFixture.Quota + 1]);
             Assert.IsType<InsufficientStorageException>(Error(Wait(con.FileUpload(big, fixture.Server.HomeUrl + "up/big.bin", 0, false, null, null))));
             Assert.False(File.Exists(Path.Combine(fixture.Server.HomeFolder, "up", "big.bin")));
         }
@@ -129,7 +129,7 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void DownloadSetsContentAndTimes()
         {
-            byte[] body = ServerFixture.Bytes(3000, 4);
+            byte[] body = ConnectionJobsFixture.Bytes(3000, 4);
             string file = Local("timed.bin", body);
             DateTime modified = new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc);
             File.SetLastWriteTimeUtc(file, modified);
@@ -145,8 +145,8 @@ namespace ElriBex.Tests.Connection
         [Fact]
         public void RangedDownloadWritesIntoTheExistingFile()
         {
-            byte[] body = ServerFixture.Bytes(100, 5);
-            fixture.Put("up/ranged.bin", body);
+            byte[] body = ConnectionJobsFixture.Bytes(100, 5);
+            fixture.PutOnDisk("up/ranged.bin", body);
             string down = Local("ranged.bin", new byte[100]);
 
             NoErrors(Wait(con.FileDownload(down, "dav/alice/up/ranged.bin", 10, 19)));

@@ -18,7 +18,7 @@ namespace ElriBex.Tests.Disk
 {
     /// <summary>WebDAVResource's jobs against the storage-server stand-in, on a connection set up as GetServerRoot does.</summary>
     [Collection("Disk application data")]
-    public class ResourceTests : IClassFixture<ServerRootTests.Server>, IDisposable
+    public class ResourceTests : IClassFixture<ConnectionJobsFixture>, IDisposable
     {
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(ResourceTests));
         private readonly FileServerProcess server;
@@ -28,9 +28,9 @@ namespace ElriBex.Tests.Disk
         // Closes any dialog a test does not answer itself, so that none can hang.
         private readonly DialogAnswerer dialogs = new DialogAnswerer(f => f.Close());
 
-        public ResourceTests(ServerRootTests.Server fixture)
+        public ResourceTests(ConnectionJobsFixture fixture)
         {
-            server = fixture.Process;
+            server = fixture.Server;
             DAVSetting setting = ServerRootTests.Setting(server.BaseUrl, true);
             root = setting.GetServerRoot();
             con = Connect(setting);

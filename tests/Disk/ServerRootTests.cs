@@ -9,21 +9,15 @@ namespace ElriBex.Tests.Disk
 {
     /// <summary>DAVSetting.GetServerRoot against the storage-server stand-in, with its login dialog and certificate prompt.</summary>
     [Collection("Disk application data")]
-    public class ServerRootTests : IClassFixture<ServerRootTests.Server>, IDisposable
+    public class ServerRootTests : IClassFixture<ConnectionJobsFixture>, IDisposable
     {
-        public sealed class Server : IDisposable
-        {
-            public FileServerProcess Process = new FileServerProcess();
-            public void Dispose() { Process.Dispose(); }
-        }
-
         private readonly FileServerProcess server;
         // Closes any dialog a test does not answer itself, so that none can hang.
         private readonly DialogAnswerer dialogs = new DialogAnswerer(f => f.Close());
 
-        public ServerRootTests(Server fixture)
+        public ServerRootTests(ConnectionJobsFixture fixture)
         {
-            server = fixture.Process;
+            server = fixture.Server;
         }
 
         public void Dispose()
