@@ -147,12 +147,12 @@ namespace ElriBex.Common.Encryption
 					}
 
 					read = streamBufferOffset;
+					// 復号は最後の 1 ブロックを保留するので、2 ブロック以上読んでから変換する（1 ブロックでは 0 バイトを返し、呼び出し側が終端と見なす）。
 					do{
 						streamCount = stream.Read(inputBuffer,read,inputBuffer.Length - read);
 						streamPosition += streamCount;
 						read += streamCount;
 						
-					// 復号は最終ブロックまで最後の 1 ブロックを保留するため、初回に 2 ブロック未満だと 0 バイトを返し、呼び出し側は終端と見なしてしまう。
 					}while(read < AESAbstractStream.BLOCK_BYTE_SIZE * 2 && streamCount > 0);
 					streamBufferOffset = 0;
 
