@@ -12,7 +12,7 @@ namespace ElriBex.Tests.Shell
             Assert.Equal("plain text document", ShellFileInfo.GetTypeMessageFromExtension("txt"));
 
             // no extension: the type comes from the file's first bytes
-            string png = Path.Combine(Path.GetTempPath(), "shell-typename-" + Path.GetRandomFileName());
+            string png = Path.Combine(Path.GetTempPath(), "shell-typename-" + System.Guid.NewGuid().ToString("N"));
             File.WriteAllBytes(png, new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13 });
             try
             {
