@@ -11,9 +11,9 @@ namespace ElriBex.Tests.Common
         public void ValueIsGoneAfterItsExpiry()
         {
             ExpiryCache cache = new ExpiryCache();
-            cache.Insert("a", "value", DateTime.Now.AddMilliseconds(300));
+            cache.Insert("a", "value", DateTime.Now.AddSeconds(1));
             Assert.Equal("value", cache.Get("a"));
-            Thread.Sleep(500);
+            Thread.Sleep(1200);
             Assert.Null(cache.Get("a"));
         }
     }

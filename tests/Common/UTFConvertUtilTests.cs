@@ -9,7 +9,7 @@ namespace ElriBex.Tests.Common
         [Fact]
         public void DecomposedJapaneseNameBecomesComposedAndBack()
         {
-            // As a Mac file system names it: voiced kana decomposed, WAVE DASH as the tilde.
+            // Decomposed (NFD) form: voiced kana decomposed, WAVE DASH as the tilde.
             string composed = "データ～バックアップ ガイド.txt";
             string mac = "データ〜バックアップ ガイド.txt".Normalize(NormalizationForm.FormD);
             Assert.NotEqual(composed.Length, mac.Length);

@@ -65,7 +65,7 @@ namespace ElriBex.Tests.Disk
         [Fact]
         public void LanguageInTheRegistryChoosesTheUICulture()
         {
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\ElriBex", false);
+            Registry.CurrentUser.DeleteSubKeyTree(Constants.REG_PATH, false);
             Assert.Equal("ja", UICultureAfterSet("ja-JP"));
             Assert.Equal("en", UICultureAfterSet("de-DE"));
             try
@@ -84,7 +84,7 @@ namespace ElriBex.Tests.Disk
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree("Software\\ElriBex", false);
+                Registry.CurrentUser.DeleteSubKeyTree(Constants.REG_PATH, false);
             }
         }
     }

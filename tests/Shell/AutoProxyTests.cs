@@ -48,8 +48,12 @@ namespace ElriBex.Tests.Shell
                 {
                     var request = new StringBuilder();
                     var buffer = new byte[1024];
-                    while (!request.ToString().Contains("\r\n\r\n"))
-                        request.Append(Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+                    int read = 1;
+                    while (read > 0 && !request.ToString().Contains("\r\n\r\n"))
+                    {
+                        read = stream.Read(buffer, 0, buffer.Length);
+                        request.Append(Encoding.ASCII.GetString(buffer, 0, read));
+                    }
                     byte[] body = Encoding.ASCII.GetBytes(Pac);
                     byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n");
                     stream.Write(head, 0, head.Length);

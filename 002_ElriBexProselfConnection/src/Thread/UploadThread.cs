@@ -258,8 +258,9 @@ namespace ElriBex.Proself.Connection.Thread
 
 				srcStream = new FileStream(TrimGuardUtils.GuardPath(localPath), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 				// The whole source file is locked while it is read, so other processes cannot
-				// write it mid-upload. Mono takes this lock as a write lock, which a read-only
-				// handle cannot hold ("Lock violation"), so there the file is read unlocked.
+				// write it mid-upload.
+				// Mono takes this lock as a write lock, which a read-only handle cannot hold
+				// ("Lock violation"), so there the file is read unlocked.
 				if (Type.GetType("Mono.Runtime") == null) {
 					srcStream.Lock(0, srcStream.Length);
 				}

@@ -29,15 +29,11 @@ namespace ElriBex.Common.TaskSchedulers.Unmanaged
             {
                 return null;
             }
-            switch( charSet )
+            if( charSet == CharSet.Unicode )
             {
-                case CharSet.Unicode:
-                    return Marshal.PtrToStringUni( this.pointer );
-                case CharSet.Ansi:
-                    return Marshal.PtrToStringAnsi( this.pointer );
-                default:
-                    return Marshal.PtrToStringAuto( this.pointer );
+                return Marshal.PtrToStringUni( this.pointer );
             }
+            return Marshal.PtrToStringAnsi( this.pointer );
         }
 
         public object ReadStructure( Type type )

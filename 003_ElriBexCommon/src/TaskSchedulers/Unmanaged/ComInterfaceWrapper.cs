@@ -26,10 +26,6 @@ namespace ElriBex.Common.TaskSchedulers.Unmanaged
         {
             get
             {
-                if( this.instance == null )
-                {
-                    throw new ObjectDisposedException( this.GetType().Name );
-                }
                 return this.instance;
             }
         }
@@ -55,7 +51,6 @@ namespace ElriBex.Common.TaskSchedulers.Unmanaged
                 Marshal.ReleaseComObject( this.instance );
             }
             this.instance = null;
-            GC.SuppressFinalize( this );
         }
     }
 }

@@ -8,7 +8,7 @@ namespace ElriBex.Common.TaskSchedulers.Unmanaged.ComHelpers
         Ok = 0,
         /// <summary>
         /// Success codes, like False, are non-negative, so test success with a value of zero or
-        /// more, not equality with OK.
+        /// more, not equality with Ok.
         /// </summary>
         False = 1,
         /// <summary>
