@@ -32,12 +32,8 @@ namespace FileServer
                 {
                     return Send(423, null);
                 }
-                XmlDocument doc = new XmlDocument();
-                try
-                {
-                    doc.LoadXml(body);
-                }
-                catch (XmlException)
+                XmlDocument doc = ParseXml(body);
+                if (doc == null)
                 {
                     return Send(400, null);
                 }

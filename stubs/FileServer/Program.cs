@@ -11,6 +11,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Xml;
 
 namespace FileServer
 {
@@ -341,6 +342,21 @@ namespace FileServer
         private string ReadBodyText()
         {
             return Encoding.UTF8.GetString(ReadBody());
+        }
+
+        /// <summary>The request body as XML, or null when it is not well-formed.</summary>
+        private static XmlDocument ParseXml(string body)
+        {
+            XmlDocument doc = new XmlDocument();
+            try
+            {
+                doc.LoadXml(body);
+            }
+            catch (XmlException)
+            {
+                return null;
+            }
+            return doc;
         }
 
         /// <summary>Reads and drops the request body so that an early answer reaches the client.</summary>

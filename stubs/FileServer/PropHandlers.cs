@@ -46,12 +46,8 @@ namespace FileServer
             HashSet<string> wanted = null;
             if (body.Trim() != "")
             {
-                XmlDocument doc = new XmlDocument();
-                try
-                {
-                    doc.LoadXml(body);
-                }
-                catch (XmlException)
+                XmlDocument doc = ParseXml(body);
+                if (doc == null)
                 {
                     return Send(400, null);
                 }
@@ -195,12 +191,8 @@ namespace FileServer
             {
                 return Send(423, null);
             }
-            XmlDocument doc = new XmlDocument();
-            try
-            {
-                doc.LoadXml(body);
-            }
-            catch (XmlException)
+            XmlDocument doc = ParseXml(body);
+            if (doc == null)
             {
                 return Send(400, null);
             }
