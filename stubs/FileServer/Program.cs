@@ -1,6 +1,6 @@
 // Stand-in for the WebDAV storage server that ElriBex.Proself.Connection (WebDAVConnection and its
 // transfer threads) talks to. It does the real work on a folder of this machine, as described in
-// shared/PROTOCOL.md: each user's home <folder>/<user> is served at /dav/<user>/, with Basic
+// the README (its "Stand-ins" section): each user's home <folder>/<user> is served at /dav/<user>/, with Basic
 // authentication, the server's X-NG extension headers and properties, locks, shares, read-only
 // marks and versions (these last kept in memory for the process's life).
 //

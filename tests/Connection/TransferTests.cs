@@ -101,6 +101,36 @@ namespace ElriBex.Tests.Connection
         }
 
         [Fact]
+        public void EncryptedUploadInPartsIsTheWholeFilesCipher()
+        {
+            byte[] body = ConnectionJobsFixture.Bytes(2500, 6);
+            con.EncryptKey = "key-of-the-test";
+            con.UploadDivideSize = 1000;
+
+            NoErrors(Wait(con.FileUpload(Local("parts.bin", body), fixture.Server.HomeUrl + "up/parts.bin", 0, true, null, null)));
+            string back = Path.Combine(local, "parts-back.bin");
+            NoErrors(Wait(con.FileDownload(back, "dav/alice/up/parts.bin")));
+            Assert.Equal(body, File.ReadAllBytes(back));
+        }
+
+        [Fact]
+        public void EncryptedDownloadOfARangeAndFromAStartByte()
+        {
+            byte[] body = ConnectionJobsFixture.Bytes(3000, 7);
+            con.EncryptKey = "key-of-the-test";
+            NoErrors(Wait(con.FileUpload(Local("crypt-plain.bin", body), fixture.Server.HomeUrl + "up/crypt-ranged.bin", 0, false, null, null)));
+            string down = Local("crypt-ranged.bin", new byte[3000]);
+
+            NoErrors(Wait(con.FileDownload(down, "dav/alice/up/crypt-ranged.bin", 1001, 1999)));
+            NoErrors(Wait(con.FileDownload(down, "dav/alice/up/crypt-ranged.bin", 2400)));
+
+            byte[] expected = new byte[3000];
+            Array.Copy(body, 1001, expected, 1001, 999);
+            Array.Copy(body, 2400, expected, 2400, 600);
+            Assert.Equal(expected, File.ReadAllBytes(down));
+        }
+
+        [Fact]
         public void UploadToALockedFileNeedsItsToken()
         {
             string file = Local("lock.bin", ConnectionJobsFixture.Bytes(100, 3));

@@ -42,7 +42,7 @@ namespace ElriBex.Tests.Disk
                 s.Policy.Expired, s.Policy.UntrustRoot, s.Policy.WrongUsage, s.UseProxy, s.UseAutoProxy, s.PacAddress,
                 s.ProxyAddress, s.UseProxyAuth, s.ProxyAuth.UsrAcc, s.ProxyAuth.Password, s.UploadDivideSize, s.EncryptKey,
                 s.Startup, s.StartupWait, s.Driveletter, s.NetworkDrive, s.TemporaryPath, s.ShowUserID, s.UserToLower,
-                s.OptionsTimeout, s.CacheFileSize);
+                s.OptionsTimeout, s.CacheFileSize, s.OpenWithOffice, s.UseTrashBox, s.TrashBoxExpire);
         }
 
         [Fact]

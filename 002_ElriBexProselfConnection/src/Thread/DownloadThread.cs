@@ -177,8 +177,17 @@ namespace ElriBex.Proself.Connection.Thread
 				req.Headers.Add("Translate", "f" );
 
 				// Set starting and ending bytes for map file's ranges.
+				// With an encrypt key the cipher is asked from the block before the one that holds
+				// startBytes to the file's end: CBC garbles only that first block when decrypting,
+				// and the padding is only at the file's end. The bytes before startBytes are
+				// dropped below, and nothing past endBytes is written.
+				long skip = 0;
 				if (startBytes>0 || this.endBytes>=0) {
-					if (this.endBytes >= 0) {
+					if (encryptKey != null) {
+						skip = startBytes - Math.Max(startBytes / 16 * 16 - 16, 0);
+						AddRange(req, startBytes - skip);
+					}
+					else if (this.endBytes >= 0) {
 						AddRange(req, startBytes, endBytes );
 					}
 					else {
@@ -217,6 +226,9 @@ namespace ElriBex.Proself.Connection.Thread
 				{
 					dstStream.Seek( startBytes, SeekOrigin.Begin );
 				}
+				while (decryptStream != null && skip > 0 && (lflag = decryptStream.Read(buf, 0, (int)skip)) > 0) {
+					skip -= lflag;
+				}
 				do
 				{
 					if (decryptStream != null){
@@ -224,6 +236,9 @@ namespace ElriBex.Proself.Connection.Thread
 					}
 					else{
 					    lflag = stream.Read (buf, 0, buf.Length);
+					}
+					if (decryptStream != null && this.endBytes >= 0 && sentbyte + lflag > this.endBytes + 1) {
+						lflag = (int)(this.endBytes + 1 - sentbyte);
 					}
 					// The final read returns 0, so this write adds nothing and ends the loop.
 					dstStream.Write (buf, 0, lflag);

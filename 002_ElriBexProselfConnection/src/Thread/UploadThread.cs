@@ -387,11 +387,17 @@ namespace ElriBex.Proself.Connection.Thread
 				sentbyte = 0;
 				if( startBytes > 0 ) {
 					// The stream has just been opened at offset 0, so seeking from Current lands
-					// at startBytes. The encrypt stream is told the same plaintext offset.
-					srcStream.Seek(startBytes, SeekOrigin.Current);
+					// at startBytes. The encrypt stream instead reads and drops the cipher before
+					// startBytes, so the part's first block is chained to the one before it.
 					sentbyte += startBytes;
 					if (aesStream != null) {
-						aesStream.StreamPosition = startBytes;
+						long skip = startBytes;
+						while (skip > 0 && (flag = aesStream.Read(buf, 0, (int)Math.Min(buf.Length, skip))) > 0) {
+							skip -= flag;
+						}
+					}
+					else {
+						srcStream.Seek(startBytes, SeekOrigin.Current);
 					}
 				} 
 

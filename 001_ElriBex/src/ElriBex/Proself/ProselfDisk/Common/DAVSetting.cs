@@ -934,10 +934,13 @@ namespace ElriBex.Proself.ProselfDisk.Common
                 sw.WriteLine("");
 
                 sw.WriteLine("#Proself Disk");
+                sw.WriteLine("OpenWithOffice = " + openWithOffice.ToString());
                 sw.WriteLine("StartUp = " + startup.ToString());
                 sw.WriteLine("StartUpWait = " + startupwait);
                 sw.WriteLine("DriveLetter = " + driveletter);
                 sw.WriteLine("NetworkDrive = " + networkdrive.ToString());
+                sw.WriteLine("UseTrashBox = " + useTrashBox.ToString());
+                sw.WriteLine("TrashBoxExpire = " + trashBoxExpire);
                 sw.WriteLine("");
                 sw.WriteLine("TemporaryPath = " + temporaryPath);
                 sw.WriteLine("ShowUserID = " + showUserID.ToString());
