@@ -87,7 +87,8 @@ namespace ElriBex.Tests.Connection
             byte[] body = ConnectionJobsFixture.Bytes(1000, 2);
             con.EncryptKey = "key-of-the-test";
 
-            NoErrors(Wait(con.FileUpload(Local("plain.bin", body), fixture.Server.HomeUrl + "up/crypt.bin", 0, false, null, null)));
+            string file = Local("plain.bin", body);
+            NoErrors(Wait(con.FileUpload(file, fixture.Server.HomeUrl + "up/crypt.bin", 0, false, null, null)));
             byte[] stored = OnServer("crypt.bin");
             Assert.Equal(1008, stored.Length);
             Assert.NotEqual(body, new ArraySegment<byte>(stored, 0, 1000));
@@ -95,21 +96,13 @@ namespace ElriBex.Tests.Connection
             int n = new AESDecryptStream(new MemoryStream(stored), stored.Length, con.EncryptKey).Read(plain, 0, plain.Length);
             Assert.Equal(body, new ArraySegment<byte>(plain, 0, n));
 
+            // In parts, the server gets the whole file's cipher.
+            con.UploadDivideSize = 300;
+            NoErrors(Wait(con.FileUpload(file, fixture.Server.HomeUrl + "up/crypt-parts.bin", 0, true, null, null)));
+            Assert.Equal(stored, OnServer("crypt-parts.bin"));
+
             string back = Path.Combine(local, "back.bin");
             NoErrors(Wait(con.FileDownload(back, "dav/alice/up/crypt.bin")));
-            Assert.Equal(body, File.ReadAllBytes(back));
-        }
-
-        [Fact]
-        public void EncryptedUploadInPartsIsTheWholeFilesCipher()
-        {
-            byte[] body = ConnectionJobsFixture.Bytes(2500, 6);
-            con.EncryptKey = "key-of-the-test";
-            con.UploadDivideSize = 1000;
-
-            NoErrors(Wait(con.FileUpload(Local("parts.bin", body), fixture.Server.HomeUrl + "up/parts.bin", 0, true, null, null)));
-            string back = Path.Combine(local, "parts-back.bin");
-            NoErrors(Wait(con.FileDownload(back, "dav/alice/up/parts.bin")));
             Assert.Equal(body, File.ReadAllBytes(back));
         }
 
