@@ -528,6 +528,8 @@ static HRESULT trg_SetTrigger(TriggerObj *self, const TASK_TRIGGER *t)
 {
     if (!t) return E_POINTER;
     if (t->cbTriggerSize != sizeof(TASK_TRIGGER)) return E_INVALIDARG;
+    /* as the scheduler: a repetition interval must be shorter than the repetition duration */
+    if (t->MinutesInterval && t->MinutesInterval >= t->MinutesDuration) return E_INVALIDARG;
     LOCK();
     self->trig->t = *t;
     UNLOCK();

@@ -43,5 +43,16 @@ namespace ElriBex.Tests.Common
         {
             Assert.Throws<FileNotFoundException>(() => MD5Util.GetFileMD5String(Path.Combine(folder, "none.txt")));
         }
+
+        [Fact]
+        public void FileThatCannotBeReadThrowsItsIOError()
+        {
+            string a = Write("locked.txt", "abc");
+            using (new FileStream(a, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.Throws<IOException>(() => MD5Util.GetFileMD5String(a));
+                Assert.Throws<IOException>(() => MD5Util.EqualsFile(a, a));
+            }
+        }
     }
 }

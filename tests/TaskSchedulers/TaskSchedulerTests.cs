@@ -89,6 +89,10 @@ namespace ElriBex.Tests.TaskSchedulers
                     Assert.Equal("毎晩の同期", task.Comment);
                     Assert.Equal("tester", task.Creator);
                     Assert.Equal(new byte[] { 1, 2, 0, 255 }, task.OptionalData);
+                    byte[] large = new byte[40000];
+                    large[39999] = 7;
+                    task.OptionalData = large;
+                    Assert.Equal(large, task.OptionalData);
                     Assert.Equal(TaskFlags.Hidden | TaskFlags.DontStartIfOnBatteries, task.Flags);
                     Assert.Equal(ProcessPriorityClass.High, task.Priority);
                     Assert.Equal(TimeSpan.FromMinutes(90), task.MaxRunTime);
@@ -194,6 +198,12 @@ namespace ElriBex.Tests.TaskSchedulers
                 Assert.Throws<ArgumentOutOfRangeException>(() => task.GetTrigger(1));
                 Assert.Throws<ArgumentOutOfRangeException>(() => task.DeleteTrigger(-1));
                 Assert.Throws<ArgumentOutOfRangeException>(() => task.ReplaceTrigger(1, weekly));
+                // the scheduler refuses a repetition interval that is not shorter than its duration
+                TaskTrigger refused = triggers[3];
+                refused.TaskDuration = TimeSpan.FromMinutes(30);
+                refused.WatchInterval = TimeSpan.FromMinutes(60);
+                Assert.Throws<ArgumentException>(() => task.ReplaceTrigger(0, refused));
+                Assert.Equal(TriggerType.Daily, task.GetTrigger(0).TriggerType);
                 Assert.Throws<ArgumentOutOfRangeException>(() => task.GetTriggerDescription(1));
                 scheduler.DeleteTask(name);
             }
@@ -285,6 +295,7 @@ namespace ElriBex.Tests.TaskSchedulers
             {
                 Assert.False(task.HadRun());
                 Assert.Equal(0, task.GetExitCode());
+                Assert.Equal("", task.WorkingDirectory);
                 Assert.Equal(DateTime.MinValue, task.GetMostRecentRunTime());
                 task.ApplicationPath = "/bin/sh";
                 task.Parameters = "-c \"pwd > ran.txt; exit 3\"";

@@ -120,7 +120,8 @@ namespace ElriBex.Common.Encode
 						}
 					}
 				}
-				return new string(normalizedChars);
+				// Excluded characters stay composed, so fewer characters than the decomposed length may be written.
+				return new string(normalizedChars, 0, normalChars.Length + offset);
 			}
 			return str;
 		}

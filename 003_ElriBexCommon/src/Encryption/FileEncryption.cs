@@ -73,14 +73,20 @@ namespace ElriBex.Common.Encryption
 
 			byte[] tmpBuffer = new byte[256];
 			int bytesRead;
-			while( (bytesRead = decStream.Read(tmpBuffer, 0, tmpBuffer.Length)) > 0)
+			try
 			{
-				fout.Write(tmpBuffer, 0, bytesRead);
-			}
+				while( (bytesRead = decStream.Read(tmpBuffer, 0, tmpBuffer.Length)) > 0)
+				{
+					fout.Write(tmpBuffer, 0, bytesRead);
+				}
 
-			decStream.Close();
-			fin.Close();
-			fout.Close();
+				decStream.Close();
+			}
+			finally
+			{
+				fin.Close();
+				fout.Close();
+			}
 		}
 
 		/// <summary>

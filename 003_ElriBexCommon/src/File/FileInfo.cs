@@ -56,7 +56,10 @@ namespace ElriBex.Common.File
 				System.Runtime.InteropServices.Marshal.SizeOf(typeof(SHFILEINFO)),
 				flags
 			);
-			return System.Drawing.Icon.FromHandle(fileInfo.hIcon);
+			// FromHandle does not own the handle: the icon is copied, then the shell's handle is destroyed.
+			System.Drawing.Icon icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(fileInfo.hIcon).Clone();
+			Shell32.DestroyIcon(fileInfo.hIcon);
+			return icon;
 		}
 		
 		/// <summary>
@@ -74,7 +77,10 @@ namespace ElriBex.Common.File
 				System.Runtime.InteropServices.Marshal.SizeOf(typeof(SHFILEINFO)),
 				flags
 			);
-			return System.Drawing.Icon.FromHandle(fileInfo.hIcon);
+			// FromHandle does not own the handle: the icon is copied, then the shell's handle is destroyed.
+			System.Drawing.Icon icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(fileInfo.hIcon).Clone();
+			Shell32.DestroyIcon(fileInfo.hIcon);
+			return icon;
 		}
 		
 		/// <summary>

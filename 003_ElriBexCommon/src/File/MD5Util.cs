@@ -58,7 +58,7 @@ namespace ElriBex.Common.File
 				}
 				return md5.ComputeHash(fs);
 			}catch(Exception){
-				return null;
+				throw;
 			}finally{
 				if(fs != null){
 					fs.Close();

@@ -35,6 +35,10 @@ namespace ElriBex.Common.File
 		[DllImport("USER32.DLL")]
 		public static extern uint RemoveMenu(IntPtr hMenu, uint nPosition, uint wFlags);
 
+		//DestroyIcon()：アイコンハンドルを破棄
+		[DllImport("user32.dll")]
+		public static extern bool DestroyIcon(IntPtr hIcon);
+
 		[DllImport("shell32.dll")]
 		public static extern IntPtr ExtractAssociatedIcon(IntPtr hInst,
 		                                                  [MarshalAs(UnmanagedType.LPStr)] string lpIconPath, ref int lpiIcon);

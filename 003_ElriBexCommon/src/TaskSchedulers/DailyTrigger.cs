@@ -14,19 +14,17 @@ namespace ElriBex.Common.TaskSchedulers
       {
          get
          {
-            return this.daysInterval;
+            return (ushort)this.daysInterval;
          }
          set
          {
-            // 0 passes this check even though the message states a minimum of 1.
-            if( value < 0 || value > 65535 )
+            if( value < 1 || value > 65535 )
             {
                throw new ArgumentOutOfRangeException( "value", value,
                   "1 よりも小さい値、または 65535 よりも大きい値が指定されました。" );
                
             }
-            // Values above 32767 are stored as negative shorts, and DaysInterval returns them as
-            // negative numbers.
+            // Values above 32767 are stored as negative shorts; DaysInterval reads them back unsigned.
             this.daysInterval = (short)value;
          }
       }
@@ -40,7 +38,7 @@ namespace ElriBex.Common.TaskSchedulers
       /// 1 よりも小さい値、または 65535 よりも大きい値が指定しました。
       public DailyTrigger( int daysInterval )
       {
-         if( daysInterval < 0 || daysInterval > 65535 )
+         if( daysInterval < 1 || daysInterval > 65535 )
          {
             throw new ArgumentOutOfRangeException( "daysInterval", daysInterval,
                "1 よりも小さい値、または 65535 よりも大きい値が指定されました。" );

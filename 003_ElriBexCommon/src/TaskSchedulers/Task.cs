@@ -107,8 +107,9 @@ namespace ElriBex.Common.TaskSchedulers
                 using (CoTaskMem dir = pDir)
                 {
                     // DirectoryInfo.FullName normalizes the stored path, so the value read back
-                    // can differ in form from the value that was set.
-                    return new DirectoryInfo(dir.ReadString(CharSet.Unicode)).FullName;
+                    // can differ in form from the value that was set. An unset directory stays empty.
+                    string path = dir.ReadString(CharSet.Unicode);
+                    return path.Length == 0 ? path : new DirectoryInfo(path).FullName;
                 }
 
 			}
@@ -327,11 +328,10 @@ namespace ElriBex.Common.TaskSchedulers
 			CheckHR( ITask.GetTrigger( (short)index, out iTrigger ) );
 			try
 			{
-				// The old settings are read before SetTrigger so they can be returned; neither
-				// call's HRESULT is checked.
+				// The old settings are read before SetTrigger so they can be returned.
 				TaskTrigger oldTrigger = new TaskTrigger();
-				iTrigger.GetTrigger( oldTrigger );
-				iTrigger.SetTrigger( trigger );
+				CheckHR( iTrigger.GetTrigger( oldTrigger ) );
+				CheckHR( iTrigger.SetTrigger( trigger ) );
 				return oldTrigger;
 			}
 			finally
@@ -846,9 +846,9 @@ namespace ElriBex.Common.TaskSchedulers
 				CheckHR( this.ITask.GetWorkItemData( out count, out pData ) );
 				using( CoTaskMem data = pData )
 				{
-					// count is the length in bytes reported by the call; the data is copied out
-					// before the memory is freed.
-					return data.ReadBytes( count );
+					// count is the length in bytes reported by the call, read as unsigned; the data
+					// is copied out before the memory is freed.
+					return data.ReadBytes( (ushort)count );
 				}
 			}
 			set
@@ -931,7 +931,7 @@ namespace ElriBex.Common.TaskSchedulers
 			// null.
 			if( accountName == "" && password != null )
 			{
-				throw new ArgumentException( "", "accountName を空文字列にする場合、password は null でなければなりません。" );
+				throw new ArgumentException( "accountName を空文字列にする場合、password は null でなければなりません。", "accountName" );
 			}
 
 			CheckHR( this.ITask.SetAccountInformation( accountName, password ) );

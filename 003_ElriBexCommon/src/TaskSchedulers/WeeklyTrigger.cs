@@ -16,7 +16,7 @@ namespace ElriBex.Common.TaskSchedulers
       {
          get
          {
-            return this.weeksInterval;
+            return (ushort)this.weeksInterval;
          }
          set
          {

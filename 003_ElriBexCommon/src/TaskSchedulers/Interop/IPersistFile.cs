@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace ElriBex.Common.TaskSchedulers.Interop
@@ -16,6 +17,7 @@ namespace ElriBex.Common.TaskSchedulers.Interop
         /// <summary>
         /// Returns the raw HRESULT, so OK means dirty and False means unchanged.
         /// </summary>
+        [MethodImpl(MethodImplOptions.PreserveSig)]
         int IsDirty();
 
         void Load(
@@ -30,6 +32,6 @@ namespace ElriBex.Common.TaskSchedulers.Interop
             string fileName);
 
         void GetCurFile(
-            out string fileName);
+            [MarshalAs(UnmanagedType.LPWStr)] out string fileName);
     }
 }
