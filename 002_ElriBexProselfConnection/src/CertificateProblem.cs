@@ -29,17 +29,17 @@ namespace ElriBex.Proself.Connection
         CHAINING = unchecked((int)0x800B010A),
         /// <summary>i.e. A certificate was explicitly revoked by its issuer.
         /// </summary>
-        REVOKED = unchecked((int)0x800B010B),
-        UNTRUSTEDTESTROOT = unchecked ((int)0x800B010C),
-        REVOCATION_FAILURE = unchecked ((int)0x800B010D),
+        REVOKED = unchecked((int)0x800B010C),
+        UNTRUSTEDTESTROOT = unchecked ((int)0x800B010D),
+        REVOCATION_FAILURE = unchecked ((int)0x800B010E),
         /// <summary>A certificate's CN name does not match the passed value.
         /// </summary>
-        CN_NO_MATCH = unchecked((int) 0x800B010E),
+        CN_NO_MATCH = unchecked((int) 0x800B010F),
         /// <summary>
         /// One of the three problems TrustFailureException lets the user accept, alongside EXPIRED
         /// and UNTRUSTEDROOT.
         /// </summary>
-        WRONG_USAGE = unchecked((int)0x800B010F),
-        UNTRUSTEDCA = unchecked((int)0x800B0110),
+        WRONG_USAGE = unchecked((int)0x800B0110),
+        UNTRUSTEDCA = unchecked((int)0x800B0112),
     }
 }

@@ -170,7 +170,7 @@ namespace ElriBex.Proself.Connection
 			switch (certificateProblem)
 			{
 				//certificate problemの切り分け
-				case (-2146762481):
+				case (-2146762480):
 					//証明書の使用法に誤りがある
 					if(!this.WrongUsage) {
 						lastCertificateProblem = certificateProblem;

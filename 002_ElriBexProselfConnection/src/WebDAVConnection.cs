@@ -366,7 +366,7 @@ namespace ElriBex.Proself.Connection
 
             try
             {
-                this.logger = log4net.LogManager.GetLogger(loggerName, MethodBase.GetCurrentMethod().DeclaringType.Name);
+                this.logger = log4net.LogManager.GetLogger(loggerName);
             }
             catch (Exception)
             {
@@ -478,7 +478,7 @@ namespace ElriBex.Proself.Connection
                             policy.LastCertificateProblem = CERT_E_UNTRUSTEDROOT;
                             return false;
                         }
-                        if (((sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) != SslPolicyErrors.None) && !policy.WrongUsage)
+                        if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) != SslPolicyErrors.None)
                         {
                             policy.LastCertificateProblem = CERT_E_CN_NO_MATCH;
                             return false;
@@ -492,7 +492,8 @@ namespace ElriBex.Proself.Connection
                     }
                 }
             }
-            return false;
+            // No policy for this host: only a certificate without problems is accepted.
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
 
 		  protected virtual bool CheckRequest()
@@ -1421,8 +1422,8 @@ namespace ElriBex.Proself.Connection
                 {
                     throw new WebDAVException(ResourceMessage.GetMessage(typeof(WebDAVConnection), 9));
                 }
-                RemoveLastSlash(fromFile);
-                RemoveLastSlash(toFile);
+                fromFile = RemoveLastSlash(fromFile);
+                toFile = RemoveLastSlash(toFile);
                 NameValueCollection headers = new NameValueCollection();
                 string destinationSpec = "";
                 if (IsUriFullPath(toFile))
@@ -2076,7 +2077,7 @@ namespace ElriBex.Proself.Connection
 
                     // 独自プロパティを定義してロック情報を記述する。
                     // 読み取り専用フラグ
-                    if (this.proselfVersion.CompareTo(new Version(4, 0)) < 0)
+                    if (this.proselfVersion != null && this.proselfVersion.CompareTo(new Version(4, 0)) < 0)
                     {
                         nameValues.Add("readonly", "2");
                     }
@@ -2166,9 +2167,10 @@ namespace ElriBex.Proself.Connection
         /// <returns>失敗したらnull</returns>
         public virtual LockDiscovery GetLock(string file)
         {
-            HttpWebResponse response = this.GetItemProperty(file, new string[] { "lockdiscovery" }, new string[] { "DAV:" });
+            HttpWebResponse response = null;
             try
             {
+                response = this.GetItemProperty(file, new string[] { "lockdiscovery" }, new string[] { "DAV:" });
                 return LockDiscovery.CreateFromStream(response.GetResponseStream());
             }
             catch (WebDAVMethodException ex)
@@ -2393,7 +2395,7 @@ namespace ElriBex.Proself.Connection
 
                     // 独自プロパティのロック情報を削除する。
                     // 読み取り専用フラグを外す
-                    if (this.proselfVersion.CompareTo(new Version(4, 0)) < 0)
+                    if (this.proselfVersion != null && this.proselfVersion.CompareTo(new Version(4, 0)) < 0)
                     {
                         nameValues.Add("readonly", null); //プロパティの削除要求
                     }
@@ -2720,13 +2722,14 @@ namespace ElriBex.Proself.Connection
                 }
                 if (IsUriFullPath(file))
                 {
-                    request = this.MakeRequest(file, "ACL", requestStr.ToString(), headers);
+                    request = this.MakeRequestWithNoLock(file, "ACL", headers);
                 }
                 else
                 {
-                    request = this.MakeRequest(this.RequestServer + file, "ACL", requestStr.ToString(), headers);
+                    request = this.MakeRequestWithNoLock(this.RequestServer + file, "ACL", headers);
                 }
                 request.ProtocolVersion = new Version(1, 1);
+                this.MakeRequestInsertXml(request, requestStr.ToString());
                 this.log.WriteLog(request);
                 timer = new Timer(new TimerCallback(this.TimeOutTimerCallBack), request, request.Timeout + 10000, Timeout.Infinite); // WebRequestの永久待ちを防止する
                 response = (HttpWebResponse)request.GetResponse();
@@ -3373,7 +3376,7 @@ namespace ElriBex.Proself.Connection
                 {
                     headers = new NameValueCollection();
                 }
-                headers.Add("Depth", "0");
+                headers.Set("Depth", "0");
 
                 if (IsUriFullPath(file))
                 {
@@ -3696,15 +3699,16 @@ namespace ElriBex.Proself.Connection
                 }
                 requestBody.Append("</D:prop>");
                 requestBody.Append("</D:propfind>");
+                NameValueCollection headers = new NameValueCollection();
+                headers.Add("Depth", "0");
                 if (IsUriFullPath(file))
                 {
-                    request = this.MakeRequest(file, "PROPFIND", requestBody.ToString());
+                    request = this.MakeRequest(file, "PROPFIND", requestBody.ToString(), headers);
                 }
                 else
                 {
-                    request = this.MakeRequest(this.RequestServer + file, "PROPFIND", requestBody.ToString());
+                    request = this.MakeRequest(this.RequestServer + file, "PROPFIND", requestBody.ToString(), headers);
                 }
-                request.Headers.Add("Depth", "0");
                 this.log.WriteLog(request);
                 timer = new Timer(new TimerCallback(this.TimeOutTimerCallBack), request, request.Timeout + 10000, Timeout.Infinite); // WebRequestの永久待ちを防止する
                 response = (HttpWebResponse)request.GetResponse();
@@ -3860,7 +3864,7 @@ namespace ElriBex.Proself.Connection
                         {
                             if (sendAsCDATA)
                             {
-                                body.Append("<Z:" + key + "><![CDATA[" + props[key].Replace("]]>", "]]&gt;") + "]]></Z:" + key + ">");
+                                body.Append("<Z:" + key + "><![CDATA[" + props[key].Replace("]]>", "]]]]><![CDATA[>") + "]]></Z:" + key + ">");
                             }
                             else
                             {
@@ -4160,11 +4164,18 @@ namespace ElriBex.Proself.Connection
                     response = (HttpWebResponse)request.GetResponse();
                 }
                 this.log.WriteLog(response);
-                if (response.StatusCode == HttpStatusCode.PartialContent || response.StatusCode == HttpStatusCode.OK)
+                try
                 {
-                    return WebDAVConnection.HexStringtoByte(response.GetResponseHeader("X-NG-Partial-MD5"));
+                    if (response.StatusCode == HttpStatusCode.PartialContent || response.StatusCode == HttpStatusCode.OK)
+                    {
+                        return WebDAVConnection.HexStringtoByte(response.GetResponseHeader("X-NG-Partial-MD5"));
+                    }
+                    return null;
                 }
-                return null;
+                finally
+                {
+                    response.Close();
+                }
             }
             catch (WebException ex)
             {
@@ -4504,14 +4515,15 @@ namespace ElriBex.Proself.Connection
                 headers.Add("Depth", "0");
                 if (IsUriFullPath(file))
                 {
-                    request = this.MakeRequest(file, "REPORT", builder.ToString(), headers);
+                    request = this.MakeRequestWithNoLock(file, "REPORT", headers);
                 }
                 else
                 {
-                    request = this.MakeRequest(this.RequestServer + file, "REPORT", builder.ToString(), headers);
+                    request = this.MakeRequestWithNoLock(this.RequestServer + file, "REPORT", headers);
                 }
-                this.log.WriteLog(request);
                 request.UserAgent = "Proself-Servlet/" + request.UserAgent;
+                this.MakeRequestInsertXml(request, builder.ToString());
+                this.log.WriteLog(request);
                 timer = new Timer(new TimerCallback(this.TimeOutTimerCallBack), request, request.Timeout + 10000, Timeout.Infinite); // WebRequestの永久待ちを防止する
                 response = (HttpWebResponse)request.GetResponse();
                 if (cookieURI != null)
@@ -4630,6 +4642,10 @@ namespace ElriBex.Proself.Connection
             }
             finally
             {
+                if (response != null)
+                {
+                    response.Close();
+                }
                 if (timer != null)
                 {
                     timer.Dispose();

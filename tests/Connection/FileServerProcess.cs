@@ -21,6 +21,8 @@ namespace ElriBex.Tests.Connection
 
         public int Port { get; private set; }
         public int TlsPort { get; private set; }
+        /// <summary>The TLS front's key and self-signed certificate (PEM), once it is started.</summary>
+        public string CertificateFile { get; private set; }
         public string Folder { get; private set; }
 
         /// <summary>http://127.0.0.1:PORT</summary>
@@ -47,6 +49,7 @@ namespace ElriBex.Tests.Connection
             string pem = Path.Combine(Folder, "..", Path.GetFileName(Folder) + ".pem");
             Start("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=127.0.0.1 -addext subjectAltName=DNS:localhost,IP:127.0.0.1 -keyout \"" + pem + "\" -out \"" + pem + "\"").WaitForExit();
             TlsPort = FreePort();
+            CertificateFile = pem;
             front = Start("socat", "OPENSSL-LISTEN:" + TlsPort + ",bind=127.0.0.1,reuseaddr,fork,verify=0,cert=" + pem + " TCP:127.0.0.1:" + Port);
             WaitForPort(TlsPort);
             return "https://127.0.0.1:" + TlsPort;

@@ -1,12 +1,14 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using ElriBex.Proself.Connection;
 using ElriBex.Proself.Connection.Exceptions;
 using ElriBex.Proself.Connection.Log;
 using log4net.Appender;
-using log4net.Config;
-using log4net.Repository;
+using log4net.Repository.Hierarchy;
 using Xunit;
 
 namespace ElriBex.Tests.Connection
@@ -41,14 +43,53 @@ namespace ElriBex.Tests.Connection
             Assert.True(con.FileExsists(https + "/dav/alice/"));
         }
 
+        /// <summary>Calls the connection's certificate check as the framework does for a request.</summary>
+        private sealed class CertificateCheck : WebDAVConnection
+        {
+            private CertificateCheck() : base("HttpsLogTests")
+            {
+            }
+
+            public static bool Accepts(string url, X509Certificate certificate, SslPolicyErrors errors)
+            {
+                return RemoteCertificateValidationCallback(WebRequest.Create(url), certificate, null, errors);
+            }
+        }
+
+        [Fact]
+        public void CertificateProblemsAreTakenForWhatTheyAre()
+        {
+            if (fx.Server.TlsPort == 0)
+            {
+                fx.Server.StartTls();
+            }
+            X509Certificate certificate = new X509Certificate(fx.Server.CertificateFile);
+
+            // a name that does not match is refused, even where a wrong usage is accepted
+            CustomCertificatePolicy policy = new CustomCertificatePolicy();
+            policy.ServerURL = "https://mismatch.invalid/";
+            policy.WrongUsage = true;
+            new WebDAVConnection(policy, new LogManager(), "HttpsLogTests");
+            Assert.False(CertificateCheck.Accepts("https://mismatch.invalid/dav/", certificate, SslPolicyErrors.RemoteCertificateNameMismatch));
+            Assert.Equal((int)CertificateProblem.CN_NO_MATCH, policy.LastCertificateProblem);
+            Assert.True(policy.CheckValidationResult(null, null, null, (int)CertificateProblem.WRONG_USAGE));
+            Assert.False(policy.CheckValidationResult(null, null, null, (int)CertificateProblem.CN_NO_MATCH));
+
+            // a host without a policy: a sound certificate is accepted, a broken one refused
+            Assert.True(CertificateCheck.Accepts("https://nopolicy.invalid/", certificate, SslPolicyErrors.None));
+            Assert.False(CertificateCheck.Accepts("https://nopolicy.invalid/", certificate, SslPolicyErrors.RemoteCertificateChainErrors));
+        }
+
         [Fact]
         public void RequestsAndResponsesAreLoggedWithCredentialsMasked()
         {
+            // the connection writes to the log4net logger named after it
             string name = "HttpsLogTests-" + Guid.NewGuid().ToString("N");
-            ILoggerRepository repository = log4net.LogManager.CreateRepository(name);
             MemoryAppender memory = new MemoryAppender();
             memory.ActivateOptions();
-            BasicConfigurator.Configure(repository, memory);
+            Logger logger = (Logger)log4net.LogManager.GetLogger(name).Logger;
+            logger.AddAppender(memory);
+            logger.Repository.Configured = true;
 
             CustomCertificatePolicy policy = new CustomCertificatePolicy();
             policy.ServerURL = fx.Server.BaseUrl;

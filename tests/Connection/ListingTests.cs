@@ -77,6 +77,11 @@ namespace ElriBex.Tests.Connection
             Assert.Equal("5", con.GetItemProperty(file, "getcontentlength", "DAV:"));
             Assert.Equal("data.bin", Load(con.GetCollectionPropertyList(file)).GetElementsByTagName("displayname", "DAV:")[0].InnerText);
             Assert.Equal("props", Load(con.GetCollectionProperty(folder, "displayname")).GetElementsByTagName("displayname", "DAV:")[0].InnerText);
+            using (RequestCapture capture = new RequestCapture("207 Multi-Status", "<D:multistatus xmlns:D=\"DAV:\"/>"))
+            {
+                con.GetCollectionProperty(capture.Url + folder, "displayname").Close();
+                Assert.Contains("\r\nDepth: 0\r\n", capture.Head);
+            }
             Assert.True(con.IsCollection(folder));
             Assert.False(con.IsCollection(file));
             Assert.True(con.FileExsists(file));

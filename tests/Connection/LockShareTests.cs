@@ -4,6 +4,7 @@ using System.Text;
 using ElriBex.Proself.Connection;
 using ElriBex.Proself.Connection.Container;
 using ElriBex.Proself.Connection.Exceptions;
+using ElriBex.Proself.Connection.Log;
 using Xunit;
 
 namespace ElriBex.Tests.Connection
@@ -72,6 +73,26 @@ namespace ElriBex.Tests.Connection
             Assert.False(string.IsNullOrEmpty(ex.Message));
             Assert.NotNull(con.GetLock(file));
             Assert.True(other.FileUnlock(file));
+        }
+
+        [Fact]
+        public void MissingFileHasNoLockAndAServerOfUnknownVersionIsLocked()
+        {
+            WebDAVConnection con = fx.Connect();
+            Assert.Null(con.GetLock("dav/alice/missing7.txt"));
+            Assert.Throws<LockDiscoveryNullException>(() => con.FileUnlock("dav/alice/missing7.txt"));
+
+            // a connection that has not asked the server for its version, as with a server that sends none
+            CustomCertificatePolicy policy = new CustomCertificatePolicy();
+            policy.ServerURL = fx.FullPath;
+            WebDAVConnection plain = new WebDAVConnection(policy, new LogManager(), "ConnectionJobs");
+            plain.AddCredential(FileServerProcess.User, FileServerProcess.Password);
+            plain.RequestServer = fx.Server.BaseUrl;
+            string file = fx.Put(con, "lock7d.txt", Encoding.ASCII.GetBytes("x"));
+            Assert.True(plain.FileLock(file));
+            Assert.NotNull(con.GetLock(file));
+            Assert.True(plain.FileUnlock(file));
+            Assert.Null(con.GetLock(file));
         }
 
         [Fact]

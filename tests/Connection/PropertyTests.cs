@@ -116,6 +116,11 @@ namespace ElriBex.Tests.Connection
             }
             var versions = FileVersioningData.CreateListFromXML(file, xml);
             Assert.Equal(2, versions.Count);
+            using (RequestCapture capture = new RequestCapture("207 Multi-Status", "<D:multistatus xmlns:D=\"DAV:\"/>"))
+            {
+                con.GetFileVersioning(capture.Url + file, new[] { "version-name" }).Close();
+                Assert.Contains("\r\nUser-Agent: Proself-Servlet/", capture.Head);
+            }
             FileVersioningData first = versions.Find(v => v.VersionName == "1");
             Assert.Equal(3, first.FileSize);
             Assert.NotEqual("", first.Lastmodified);

@@ -69,8 +69,14 @@ namespace ElriBex.Proself.Connection.Container
 			LockDiscovery ld = new LockDiscovery();
 
 			XmlDocument xml = new XmlDocument();
-			xml.Load(s);
-			s.Close();
+			try
+			{
+				xml.Load(s);
+			}
+			finally
+			{
+				s.Close();
+			}
 
 			XmlNodeList xnl = xml.GetElementsByTagName("activelock", "DAV:");
 			if (xnl == null || xnl.Count != 1)

@@ -206,10 +206,10 @@ namespace ElriBex.Proself.Connection.Log
 		/// </summary>
 		/// <param name="loggerName">A logger name in log4net.Config</param>
 		public void SetLogger(string loggerName) {
-			// If the named repository cannot give a logger, this falls back to the default
-			// repository with the class name.
+			// If no logger can be had under that name, this falls back to the logger named after
+			// the class.
 			try{
-				logger = log4net.LogManager.GetLogger(loggerName, MethodBase.GetCurrentMethod().DeclaringType.Name);
+				logger = log4net.LogManager.GetLogger(loggerName);
 			}
 			catch(Exception e){
 				logger = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType.Name);

@@ -376,9 +376,9 @@ namespace ElriBex.Proself.Connection.Thread
 				int flag = 0;
 				int loop = 0;
 				long rest = -1;
-				// rest stays -1, meaning no limit, unless endBytes is above 0. With a limit, only
+				// rest stays -1, meaning no limit, when endBytes is negative. With a limit, only
 				// endBytes - startBytes + 1 bytes are written.
-				if (endBytes > 0) {
+				if (endBytes >= 0) {
 					rest = endBytes-startBytes+1;
 				}
 
