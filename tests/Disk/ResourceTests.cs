@@ -181,22 +181,22 @@ namespace ElriBex.Tests.Disk
             foreach (string body in new[] { "one", "second", "third!" })
             {
                 File.WriteAllText(local, body);
-                ElriBex.Proself.Connection.Thread.UploadThread up = con.FileUpload(local, home + "v.txt", 0, false, null, null);
+                ElriBex.Proself.Connection.Thread.UploadThread up = con.FileUpload(local, home + "v{1}.txt", 0, false, null, null);
                 up.Thread.Join();
                 Assert.Null(up.Errors);
             }
             File.Delete(local);
 
             XmlDocument doc = new XmlDocument();
-            using (HttpWebResponse res = con.GetFileVersioning(home + "v.txt", new[] { "version-name", "getcontentlength", "getlastmodified" }))
+            using (HttpWebResponse res = con.GetFileVersioning(home + "v{1}.txt", new[] { "version-name", "getcontentlength", "getlastmodified" }))
             {
                 doc.Load(res.GetResponseStream());
             }
-            var versions = FileVersioningData.CreateListFromXML("/dav/alice/v.txt", doc);
-            Assert.Equal(new[] { "1:3:/dav/alice/v.txt/.$1$", "2:6:/dav/alice/v.txt/.$2$" }, versions.Select(v => v.VersionName + ":" + v.FileSize + ":" + v.ProselfPath));
+            var versions = FileVersioningData.CreateListFromXML("/dav/alice/v{1}.txt", doc);
+            Assert.Equal(new[] { "1:3:/dav/alice/v{1}.txt/.$1$", "2:6:/dav/alice/v{1}.txt/.$2$" }, versions.Select(v => v.VersionName + ":" + v.FileSize + ":" + v.ProselfPath));
             Assert.All(versions, v => Assert.False(string.IsNullOrEmpty(v.Lastmodified)));
             Assert.Equal(versions.Select(v => v.VersionName + v.FileSize + v.Lastmodified + v.ProselfPath),
-                WebDAVResource.CreateListFromXML("/dav/alice/v.txt", doc).Select(v => v.VersionName + v.FileSize + v.Lastmodified + v.ProselfPath));
+                WebDAVResource.CreateListFromXML("/dav/alice/v{1}.txt", doc).Select(v => v.VersionName + v.FileSize + v.Lastmodified + v.ProselfPath));
         }
     }
 }

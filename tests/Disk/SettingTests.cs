@@ -107,6 +107,11 @@ namespace ElriBex.Tests.Disk
             DAVSetting reloaded = new DAVSetting(s.SettingFile);
             Assert.Null(reloaded.AuthInfo.Password);
             Assert.Equal(-1, reloaded.OptionsTimeout);
+
+            // a file that cannot be written is not taken for saved
+            string unwritable = Path.Combine(dir, "missing", "b.ini");
+            Assert.ThrowsAny<IOException>(() => s.Save(unwritable));
+            Assert.Equal(Path.Combine(dir, "a.ini"), s.SettingFile);
         }
 
         [Fact]
@@ -131,16 +136,20 @@ namespace ElriBex.Tests.Disk
         public void CloneCopiesOnlyTheConnectionSettings()
         {
             DAVSetting s = new DAVSetting(Write("c.ini", "FullPath = http://h/dav/${user}/", "DisplayName = x", "IsAuthentication = true",
-                "untrustroot = true", "Proxy = true", "ProxyAddress = http://p:8080/", "ProxyAuth = true", "ProxyUsrAcc = carol",
+                "UsrAcc = alice", "Password = " + StringEncryption.EncryptString("secret", "Proself Client"), "AuthType = 1", "HTTPVersion = 1",
+                "EncryptKey = " + StringEncryption.EncryptString("key1", "Proself Client EncryptKey"), "untrustroot = true", "Proxy = true", "ProxyAddress = http://p:8080/", "ProxyAuth = true", "ProxyUsrAcc = carol",
                 "UploadDivideSize = 99", "AutoProxy = true", "PacAddress = file:///p.pac", "StartUp = true", "DriveLetter = Q:\\"));
             s.ServerRoot = "http://h/";
             s.ProxyAuth.Password = "pw";
 
             DAVSetting c = (DAVSetting)s.Clone();
             Assert.Equal(string.Join("|", s.FullPath, s.DisplayName, s.IsAuthentication, s.Policy.UntrustRoot, s.UseProxy, s.ProxyAddress,
-                s.UseProxyAuth, s.ProxyAuth.UsrAcc, s.ProxyAuth.Password, s.ServerRoot, s.UploadDivideSize, s.UseAutoProxy, s.PacAddress),
+                s.UseProxyAuth, s.ProxyAuth.UsrAcc, s.ProxyAuth.Password, s.ServerRoot, s.UploadDivideSize, s.UseAutoProxy, s.PacAddress,
+                "alice", "secret", AuthType.NTLM, "key1", HTTPVersion.VER10),
                 string.Join("|", c.FullPath, c.DisplayName, c.IsAuthentication, c.Policy.UntrustRoot, c.UseProxy, c.ProxyAddress,
-                c.UseProxyAuth, c.ProxyAuth.UsrAcc, c.ProxyAuth.Password, c.ServerRoot, c.UploadDivideSize, c.UseAutoProxy, c.PacAddress));
+                c.UseProxyAuth, c.ProxyAuth.UsrAcc, c.ProxyAuth.Password, c.ServerRoot, c.UploadDivideSize, c.UseAutoProxy, c.PacAddress,
+                c.AuthInfo.UsrAcc, c.AuthInfo.Password, c.AuthInfo.AuthType, c.EncryptKey, c.HttpVersion));
+            Assert.NotSame(s.AuthInfo, c.AuthInfo);
             Assert.NotSame(s.ProxyAuth, c.ProxyAuth);
             Assert.NotSame(s.Policy, c.Policy);
             Assert.False(c.Startup);

@@ -965,11 +965,11 @@ namespace ElriBex.Proself.ProselfDisk.Common
             }
             catch (UnauthorizedAccessException)
             {
-                return;
+                throw;
             }
             catch (IOException)
             {
-                return;
+                throw;
             }
             catch (Exception ex)
             {
@@ -1265,6 +1265,9 @@ namespace ElriBex.Proself.ProselfDisk.Common
                 DisplayName = this.DisplayName,
                 FullPath = this.FullPath,
                 IsAuthentication = this.IsAuthentication,
+                AuthInfo = {UsrAcc = AuthInfo.UsrAcc, RequestUri = AuthInfo.RequestUri, AuthType = AuthInfo.AuthType, Password = AuthInfo.Password},
+                EncryptKey = this.EncryptKey,
+                HttpVersion = this.HttpVersion,
                 Policy = {Expired = this.Policy.Expired, UntrustRoot = this.Policy.UntrustRoot, WrongUsage = this.Policy.WrongUsage},
                 ProxyAddress = this.ProxyAddress,
                 ProxyAuth = {UsrAcc = ProxyAuth.UsrAcc, RequestUri = ProxyAuth.RequestUri, AuthType = ProxyAuth.AuthType, Password = ProxyAuth.Password},

@@ -92,7 +92,8 @@ namespace ElriBex.Proself.ProselfDisk.Common{
 				if (relativePath.Length > 1) {
 					return this.ServerRoot + relativePath.Substring (1);
 				} else {
-					return this.ServerRoot + relativePath;
+					// The root itself: serverRoot already ends with the slash.
+					return this.ServerRoot;
 				}
 			}
 		}
@@ -940,7 +941,7 @@ namespace ElriBex.Proself.ProselfDisk.Common{
 						if (child.LocalName == "version-name") {
 							v = child.InnerText;
 							// Example: base "/a/b.txt" and version "3" give "/a/b.txt/.$3$".
-							pp = string.Format (baseProselfPath + "/.${0}$", child.InnerText);
+							pp = string.Format ("{0}/.${1}$", baseProselfPath, child.InnerText);
 						}
 
 						if (child.LocalName == "getcontentlength") {

@@ -57,7 +57,7 @@ namespace ElriBex.Proself.ProselfDisk.Common.Util {
 						if (child.LocalName == "version-name") {
 							v = child.InnerText;
 							// Example: base "/a/b.txt" and version "3" give "/a/b.txt/.$3$".
-							pp = string.Format (baseProselfPath + "/.${0}$", child.InnerText);
+							pp = string.Format ("{0}/.${1}$", baseProselfPath, child.InnerText);
 						}
 
 						if (child.LocalName == "getcontentlength") {
