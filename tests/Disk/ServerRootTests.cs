@@ -45,6 +45,13 @@ namespace ElriBex.Tests.Disk
         public void StoredLoginGivesTheServerRoot()
         {
             Assert.Equal(server.BaseUrl + "/", Setting(server.BaseUrl, true).GetServerRoot());
+
+            // through a proxy that asks for no login
+            DAVSetting viaProxy = Setting(server.BaseUrl, true);
+            viaProxy.UseProxy = true;
+            viaProxy.ProxyAddress = server.BaseUrl + "/";
+            Assert.Equal(server.BaseUrl + "/", viaProxy.GetServerRoot());
+            Assert.Empty(dialogs.Captions);
         }
 
         [Fact]

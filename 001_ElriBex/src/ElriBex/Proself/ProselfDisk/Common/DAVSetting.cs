@@ -1060,9 +1060,9 @@ namespace ElriBex.Proself.ProselfDisk.Common
                         }
                         System.Net.WebProxy p = new System.Net.WebProxy(proxyAddress);
                         p = new System.Net.WebProxy(proxyAddress);
-                        // The length check reads ProxyAuth.UsrAcc, and the credential is built
-                        // from _proxyauth. Both refer to the same object.
-                        if (this.ProxyAuth.UsrAcc.Length > 0)
+                        // The check reads ProxyAuth.UsrAcc, and the credential is built from
+                        // _proxyauth. Both refer to the same object; no user means no credential.
+                        if (!string.IsNullOrEmpty(this.ProxyAuth.UsrAcc))
                         {
                             p.Credentials = new System.Net.NetworkCredential(_proxyauth.UsrAcc, _proxyauth.Password);
                         }
