@@ -8,7 +8,8 @@ namespace ElriBex.Tests.Connection
 {
     /// <summary>
     /// Takes one HTTP request on a free port of 127.0.0.1, keeps its head (request line and headers as sent) and
-    /// answers it with the given status and XML body: for headers the storage-server stand-in does not tell apart.
+    /// answers it with the given status and body: for headers the storage-server stand-in does not tell apart, and
+    /// for files served over HTTP.
     /// </summary>
     public sealed class RequestCapture : IDisposable
     {

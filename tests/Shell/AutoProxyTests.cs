@@ -1,11 +1,8 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using ElriBex.Proself.ProselfDisk.Common;
 using ElriBex.Proself.Util.AutoProxy;
+using ElriBex.Tests.Connection;
 using Xunit;
 
 namespace ElriBex.Tests.Shell
@@ -39,39 +36,14 @@ namespace ElriBex.Tests.Shell
         [Fact]
         public void SettingWithAutoProxyAsksThePacServedOverHttp()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Task.Run(() =>
-            {
-                using (TcpClient client = listener.AcceptTcpClient())
-                using (NetworkStream stream = client.GetStream())
-                {
-                    var request = new StringBuilder();
-                    var buffer = new byte[1024];
-                    int read = 1;
-                    while (read > 0 && !request.ToString().Contains("\r\n\r\n"))
-                    {
-                        read = stream.Read(buffer, 0, buffer.Length);
-                        request.Append(Encoding.ASCII.GetString(buffer, 0, read));
-                    }
-                    byte[] body = Encoding.ASCII.GetBytes(Pac);
-                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n");
-                    stream.Write(head, 0, head.Length);
-                    stream.Write(body, 0, body.Length);
-                }
-            });
-            try
+            using (RequestCapture pacServer = new RequestCapture("200 OK", Pac))
             {
                 var setting = new DAVSetting();
                 setting.FullPath = "http://via.example/dav/alice/";
                 setting.ProxyAddress = "manual:3128";
                 setting.UseAutoProxy = true;
-                setting.PacAddress = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/proxy.pac";
+                setting.PacAddress = pacServer.Url + "proxy.pac";
                 Assert.Equal("a:8080", setting.GetProxyAddress());
-            }
-            finally
-            {
-                listener.Stop();
             }
         }
 
