@@ -598,7 +598,7 @@ namespace ElriBex.Common.TaskSchedulers
 		{
 			// The buffer is pre-filled with MinValue so that, if nothing is written, IsInvalid
 			// reports that no run is scheduled.
-			SystemTimeClass sys = (SystemTimeClass)SystemTimeClass.MinValue;
+			SystemTimeClass sys = SystemTimeClass.MinValue;
 			CheckHR( this.ITask.GetNextRunTime( sys ) );
 			if( sys.IsInvalid )
 			{
@@ -702,7 +702,7 @@ namespace ElriBex.Common.TaskSchedulers
 		/// 
 		public bool TryGetMostRecentRunTime( out DateTime result )
 		{
-			SystemTimeClass when = (SystemTimeClass)SystemTimeClass.MinValue;
+			SystemTimeClass when = SystemTimeClass.MinValue;
 			CheckHR( this.ITask.GetMostRecentRunTime( when ) );
 			if( when.IsInvalid )
 			{
@@ -722,7 +722,7 @@ namespace ElriBex.Common.TaskSchedulers
 		/// 
 		public bool HadRun()
 		{
-			SystemTimeClass when = (SystemTimeClass)SystemTimeClass.MinValue;
+			SystemTimeClass when = SystemTimeClass.MinValue;
 			CheckHR( this.ITask.GetMostRecentRunTime( when ) );
 			// A task that has never run leaves the MinValue sentinel, which IsInvalid detects.
 			return !( when.IsInvalid );

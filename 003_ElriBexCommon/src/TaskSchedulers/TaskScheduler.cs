@@ -29,8 +29,8 @@ namespace ElriBex.Common.TaskSchedulers
 		/// <summary>
 		/// Interface and class GUIDs passed to Activate and NewWorkItem to request ITask objects.
 		/// </summary>
-		private static Guid ITaskIid = new Guid( "148BD524-A2AB-11CE-B11F-00AA00530503" );
-		private static Guid CTaskClsid = new Guid( "148BD520-A2AB-11CE-B11F-00AA00530503" );
+		private static Guid ITaskIid = typeof( ITask ).GUID;
+		private static Guid CTaskClsid = typeof( TaskClass ).GUID;
 		private ITaskScheduler ITaskScheduler
 		{
 			get

@@ -375,9 +375,8 @@ namespace ElriBex.Common.TaskSchedulers
 		/// </exception>
 		public void SetAsMonthlyDate( Months months, int[] enabledDays )
 		{
-			MonthlyDateTrigger monthly;
 			// Starts from an empty day mask so that only the days in enabledDays are set.
-			monthly = default( MonthlyDateTrigger );
+			MonthlyDateTrigger monthly = default( MonthlyDateTrigger );
 			monthly.Months = months;
 			monthly.SetDaysEnabled( enabledDays, true );
 			SetAsMonthlyDate( monthly );
