@@ -170,24 +170,24 @@ namespace ElriBex.Proself.Connection
 			switch (certificateProblem)
 			{
 				//certificate problemの切り分け
-				case (-2146762480):
+				case (int)CertificateProblem.WRONG_USAGE:
 					//証明書の使用法に誤りがある
 					if(!this.WrongUsage) {
 						lastCertificateProblem = certificateProblem;
 					}
 					return this.WrongUsage;
 
-				case (0):
+				case (int)CertificateProblem.VALID:
 					return true;
 
-				case (-2146762495):
+				case (int)CertificateProblem.EXPIRED:
 					//証明書の有効期限切れ
 					if(!this.Expired) {
 						lastCertificateProblem = certificateProblem;
 					}
 					return this.Expired;
 
-				case (-2146762487):
+				case (int)CertificateProblem.UNTRUSTEDROOT:
 					//証明書の信頼ストアに入っていない
 					if(!this.UntrustRoot) {
 						lastCertificateProblem = certificateProblem;

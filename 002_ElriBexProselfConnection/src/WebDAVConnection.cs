@@ -457,13 +457,13 @@ namespace ElriBex.Proself.Connection
         protected static bool RemoteCertificateValidationCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             string effectiveDateString = certificate.GetEffectiveDateString();
-            string str2 = certificate.GetExpirationDateString();
-            DateTime time = DateTime.Parse(effectiveDateString);
-            DateTime time2 = DateTime.Parse(str2);
-            bool flag = false;
-            if ((time > DateTime.Now) || (DateTime.Now > time2))
+            string expirationDateString = certificate.GetExpirationDateString();
+            DateTime effectiveDate = DateTime.Parse(effectiveDateString);
+            DateTime expirationDate = DateTime.Parse(expirationDateString);
+            bool expired = false;
+            if ((effectiveDate > DateTime.Now) || (DateTime.Now > expirationDate))
             {
-                flag = true;
+                expired = true;
             }
             if (sender is WebRequest)
             {
@@ -483,7 +483,7 @@ namespace ElriBex.Proself.Connection
                             policy.LastCertificateProblem = CERT_E_CN_NO_MATCH;
                             return false;
                         }
-                        if (flag && !policy.Expired)
+                        if (expired && !policy.Expired)
                         {
                             policy.LastCertificateProblem = CERT_E_EXPIRED;
                             return false;
@@ -632,7 +632,7 @@ namespace ElriBex.Proself.Connection
 
                         switch (((HttpWebResponse)ex.Response).StatusCode)
                         {
-                            case ((HttpStatusCode)207):
+                            case (HttpStatusCode)WebDAVStatusCode.MultiStatus:
                                 msgLog.Append("----------------------------\r\n");
                                 log.WriteLog(msgLog.ToString());
                                 throw WebDavExceptionFactory.CreateFromMultiStatusXML((HttpWebResponse)ex.Response);
@@ -686,7 +686,7 @@ namespace ElriBex.Proself.Connection
                                 log.WriteLog(msgLog.ToString());
                                 break;
 
-                            case (HttpStatusCode)423:
+                            case (HttpStatusCode)WebDAVStatusCode.Locked:
                                 msgLog.Append(ResourceMessage.GetMessage(typeof(WebDAVConnection), 129));
                                 msgLog.Append("\r\n");
                                 msgLog.Append("----------------------------\r\n");
@@ -715,7 +715,7 @@ namespace ElriBex.Proself.Connection
                                 log.WriteLog(msgLog.ToString());
                                 throw new ServiceUnavailableException(ex);
 
-                            case (HttpStatusCode)507:
+                            case (HttpStatusCode)WebDAVStatusCode.InsufficientStorage:
                                 msgLog.Append(ResourceMessage.GetMessage(typeof(InsufficientStorageException), 1));
                                 msgLog.Append("\r\n");
                                 msgLog.Append("----------------------------\r\n");
@@ -1469,7 +1469,7 @@ namespace ElriBex.Proself.Connection
                 {
                     return true;
                 }
-                else if (response.StatusCode == (HttpStatusCode)207)
+                else if (response.StatusCode == (HttpStatusCode)WebDAVStatusCode.MultiStatus)
                 {
                     // 一部失敗、
                     throw WebDavExceptionFactory.CreateFromMultiStatusXML(response);
@@ -1504,7 +1504,7 @@ namespace ElriBex.Proself.Connection
                             errorMessage = ResourceMessage.GetMessage(typeof(WebDAVConnection), 16);
                             break;
 
-                        case (HttpStatusCode)423:
+                        case (HttpStatusCode)WebDAVStatusCode.Locked:
                             errorMessage = ResourceMessage.GetMessage(typeof(WebDAVConnection), 132);
                             break;
 
@@ -1625,7 +1625,7 @@ namespace ElriBex.Proself.Connection
                 {
                     return true;
                 }
-                else if (response.StatusCode == (HttpStatusCode)207)
+                else if (response.StatusCode == (HttpStatusCode)WebDAVStatusCode.MultiStatus)
                 {
                     // 207 マルチステータス: 一部失敗の理由を例外として投げる。
                     throw WebDavExceptionFactory.CreateFromMultiStatusXML(response);
@@ -1659,7 +1659,7 @@ namespace ElriBex.Proself.Connection
                             errorMessage = ResourceMessage.GetMessage(typeof(WebDAVConnection), 23);
                             break;
 
-                        case (HttpStatusCode)423:
+                        case (HttpStatusCode)WebDAVStatusCode.Locked:
                             errorMessage = ResourceMessage.GetMessage(typeof(WebDAVConnection), 131);
                             break;
 
@@ -1729,7 +1729,7 @@ namespace ElriBex.Proself.Connection
                 {
                     return true;
                 }
-                else if (response.StatusCode == (HttpStatusCode)207)
+                else if (response.StatusCode == (HttpStatusCode)WebDAVStatusCode.MultiStatus)
                 {
                     // 一部失敗(おそらくロックされているファイルが中にあって、削除できないとか)
                     try
@@ -1772,7 +1772,7 @@ namespace ElriBex.Proself.Connection
                             errorMessage = ResourceMessage.GetMessage(typeof(WebDAVConnection), 28);
                             break;
 
-                        case (HttpStatusCode)423:
+                        case (HttpStatusCode)WebDAVStatusCode.Locked:
                             errorMessage = ResourceMessage.GetMessage(typeof(WebDAVConnection), 130);
                             break;
 
@@ -2133,7 +2133,7 @@ namespace ElriBex.Proself.Connection
                         case HttpStatusCode.Forbidden:
                             throw new LockException(file, ResourceMessage.GetMessage(typeof(LockException), 2), ex);
                         // 423 Locked (RFC4918 11.3)
-                        case (HttpStatusCode)423:
+                        case (HttpStatusCode)WebDAVStatusCode.Locked:
                             throw new LockException(file, ResourceMessage.GetMessage(typeof(LockException), 3), ex);
                     }
                 }
@@ -2534,7 +2534,7 @@ namespace ElriBex.Proself.Connection
                         case HttpStatusCode.Forbidden:
                             throw new WebDAVException(ResourceMessage.GetMessage(typeof(WebDAVConnection), 146), ex.InnerException);
 
-                        case (HttpStatusCode)423:
+                        case (HttpStatusCode)WebDAVStatusCode.Locked:
                             throw new WebDAVException(ResourceMessage.GetMessage(typeof(WebDAVConnection), 147), ex.InnerException);
                     }
                 }
@@ -2658,7 +2658,7 @@ namespace ElriBex.Proself.Connection
                         case HttpStatusCode.Forbidden:
                             throw new WebDAVException(ResourceMessage.GetMessage(typeof(WebDAVConnection), 143), ex.InnerException);
 
-                        case (HttpStatusCode)423:
+                        case (HttpStatusCode)WebDAVStatusCode.Locked:
                             throw new WebDAVException(ResourceMessage.GetMessage(typeof(WebDAVConnection), 144), ex.InnerException);
                     }
                 }
@@ -3933,7 +3933,7 @@ namespace ElriBex.Proself.Connection
                     {
                         case HttpStatusCode.Forbidden:
                             throw new WebDAVException(ResourceMessage.GetMessage(typeof(WebDAVConnection), 112), ex);
-                        case (HttpStatusCode)423:
+                        case (HttpStatusCode)WebDAVStatusCode.Locked:
                             throw new WebDAVException(ResourceMessage.GetMessage(typeof(WebDAVConnection), 113), ex);
                     }
                 }
@@ -4925,17 +4925,16 @@ namespace ElriBex.Proself.Connection
         /// <returns></returns>
         public string ReplaceUserPath(string url)
         {
-            string temp1 = url;
             //ユーザー名が未設定なら、${user}以降を切り捨てる
             int uPath = url.IndexOf("${user}", StringComparison.Ordinal);
             if (uPath != -1 && String.IsNullOrEmpty(this.user))
             {
-                temp1 = temp1.Substring(0, uPath);
+                url = url.Substring(0, uPath);
             }
-            temp1 = temp1.Replace("${primary}", this.primary).Replace("${user}", this.user);
+            url = url.Replace("${primary}", this.primary).Replace("${user}", this.user);
 
-            String protocol = temp1.Substring(0, temp1.IndexOf("//", StringComparison.Ordinal));
-            String rest = temp1.Substring(temp1.IndexOf("//", StringComparison.Ordinal) + 2);
+            String protocol = url.Substring(0, url.IndexOf("//", StringComparison.Ordinal));
+            String rest = url.Substring(url.IndexOf("//", StringComparison.Ordinal) + 2);
             //"//"を"/"に書き換える
             while (rest.IndexOf("//", StringComparison.Ordinal) != -1)
             {

@@ -23,15 +23,15 @@ namespace ElriBex.Proself.Connection.Exceptions
         {
             switch (status)
             {
-                case 403:
+                case (int)HttpStatusCode.Forbidden:
                     return new WebDAVException(message);
-                case 404:
+                case (int)HttpStatusCode.NotFound:
                     return new WebDAVException(message);
-                case 423:
+                case (int)WebDAVConnection.WebDAVStatusCode.Locked:
                     return new LockException("");
-                case 500:
+                case (int)HttpStatusCode.InternalServerError:
                     return new WebDAVException(ResourceMessage.GetMessage(typeof(WebDavExceptionFactory), 1));
-                case 507:
+                case (int)WebDAVConnection.WebDAVStatusCode.InsufficientStorage:
                     return new InsufficientStorageException(ResourceMessage.GetMessage(typeof(WebDavExceptionFactory), 3));
                 default:
                     return new Exception();
@@ -48,7 +48,7 @@ namespace ElriBex.Proself.Connection.Exceptions
         /// </summary>
         public static Exception CreateFromMultiStatusXML(HttpWebResponse response)
         {
-            if (response.StatusCode == (HttpStatusCode)207)
+            if (response.StatusCode == (HttpStatusCode)WebDAVConnection.WebDAVStatusCode.MultiStatus)
             {
                 Stream src = null;
                 StreamReader reader = null;

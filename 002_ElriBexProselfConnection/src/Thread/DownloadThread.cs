@@ -219,30 +219,30 @@ namespace ElriBex.Proself.Connection.Thread
 				}
 
 				byte[] buf = new Byte[1024*1024];
-				int lflag = 0;
+				int readSize = 0;
 				// Writing starts at startBytes so a resumed range lands at its offset in the local
 				// file.
 				if ( startBytes > 0 )
 				{
 					dstStream.Seek( startBytes, SeekOrigin.Begin );
 				}
-				while (decryptStream != null && skip > 0 && (lflag = decryptStream.Read(buf, 0, (int)skip)) > 0) {
-					skip -= lflag;
+				while (decryptStream != null && skip > 0 && (readSize = decryptStream.Read(buf, 0, (int)skip)) > 0) {
+					skip -= readSize;
 				}
 				do
 				{
 					if (decryptStream != null){
-						lflag = decryptStream.Read (buf, 0, buf.Length);
+						readSize = decryptStream.Read (buf, 0, buf.Length);
 					}
 					else{
-					    lflag = stream.Read (buf, 0, buf.Length);
+					    readSize = stream.Read (buf, 0, buf.Length);
 					}
-					if (decryptStream != null && this.endBytes >= 0 && sentbyte + lflag > this.endBytes + 1) {
-						lflag = (int)(this.endBytes + 1 - sentbyte);
+					if (decryptStream != null && this.endBytes >= 0 && sentbyte + readSize > this.endBytes + 1) {
+						readSize = (int)(this.endBytes + 1 - sentbyte);
 					}
 					// The final read returns 0, so this write adds nothing and ends the loop.
-					dstStream.Write (buf, 0, lflag);
-					sentbyte += lflag;
+					dstStream.Write (buf, 0, readSize);
+					sentbyte += readSize;
 					// Cancel is checked after each 1 MB chunk is written, so up to one buffer more
 					// may reach the file after Cancel().
 					if (cancel){
@@ -250,12 +250,11 @@ namespace ElriBex.Proself.Connection.Thread
 						break;
 					}
 				}
-				while (lflag > 0);
+				while (readSize > 0);
 				dstStream.Close ();
 				dstStream = null;
 
 				// Set modified date for new local file.
-				DateTime last = res.LastModified;
 				// The local timestamp is taken from the server's Last-Modified. It is set only
 				// after the file stream is closed.
 				File.SetLastWriteTime(TrimGuardUtils.GuardPath(downFile), res.LastModified);

@@ -373,7 +373,7 @@ namespace ElriBex.Proself.Connection.Thread
 					bufsize = 1414;
 				}
 				byte[] buf = new Byte[bufsize];
-				int flag = 0;
+				int readSize = 0;
 				int loop = 0;
 				long rest = -1;
 				// rest stays -1, meaning no limit, when endBytes is negative. With a limit, only
@@ -392,8 +392,8 @@ namespace ElriBex.Proself.Connection.Thread
 					sentbyte += startBytes;
 					if (aesStream != null) {
 						long skip = startBytes;
-						while (skip > 0 && (flag = aesStream.Read(buf, 0, (int)Math.Min(buf.Length, skip))) > 0) {
-							skip -= flag;
+						while (skip > 0 && (readSize = aesStream.Read(buf, 0, (int)Math.Min(buf.Length, skip))) > 0) {
+							skip -= readSize;
 						}
 					}
 					else {
@@ -406,41 +406,41 @@ namespace ElriBex.Proself.Connection.Thread
 				// cancel: This flag indicates whether the file sending operation is cancelled or not.
 				do {
 					if (aesStream != null) {
-						flag = aesStream.Read(buf, 0, buf.Length);
+						readSize = aesStream.Read(buf, 0, buf.Length);
 					}
 					else{
-						flag = srcStream.Read(buf,0, buf.Length);
+						readSize = srcStream.Read(buf,0, buf.Length);
 					}
 
-					if(flag==0) {
+					if(readSize==0) {
 						break;
 					}
 
 					if (rest < 0)
 					{
-						stream.Write(buf,0,flag); // Write buffering
+						stream.Write(buf,0,readSize); // Write buffering
 					}
 					else
 					{
 						// The last buffer is cut to the bytes left in the range so the body
 						// matches Content-Length.
-						if(rest < flag){
+						if(rest < readSize){
 							stream.Write(buf,0,(int)rest);
 							break;
 						}
 						else{
-							stream.Write(buf,0,flag); // Write buffering
+							stream.Write(buf,0,readSize); // Write buffering
 						}
 					}
 					
-					sentbyte += flag;
-					rest -= flag;
+					sentbyte += readSize;
+					rest -= readSize;
 
 					if (loop>16) {
 						loop = 0;
 					}
 					loop++;
-				} while (!cancel && flag > 0);
+				} while (!cancel && readSize > 0);
 				srcStream.Close();
 				srcStream = null;
 
@@ -512,8 +512,7 @@ namespace ElriBex.Proself.Connection.Thread
 										}
 										break;
 									}
-									// Status 423 is WebDAV Locked.
-									case (HttpStatusCode)423: {
+									case (HttpStatusCode)WebDAVConnection.WebDAVStatusCode.Locked: {
 										e = new PutException(localPath, ResourceMessage.GetMessage(typeof(UploadThread), 1), e);
 										break;
 									}
@@ -543,8 +542,7 @@ namespace ElriBex.Proself.Connection.Thread
 										e = new ServiceUnavailableException(e);
 										break;
 									}
-									// Status 507 is WebDAV Insufficient Storage.
-									case (HttpStatusCode)507: {
+									case (HttpStatusCode)WebDAVConnection.WebDAVStatusCode.InsufficientStorage: {
 										e = new InsufficientStorageException();
 										break;
 									}
