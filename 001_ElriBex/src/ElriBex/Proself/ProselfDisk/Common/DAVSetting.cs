@@ -33,7 +33,7 @@ namespace ElriBex.Proself.ProselfDisk.Common
         /// <summary>
         /// 設定ファイルのパス
         /// </summary>
-        private string settingFlie;
+        private string settingFile;
 
         /// <summary>
         /// クライアント証明書のパス
@@ -354,8 +354,8 @@ namespace ElriBex.Proself.ProselfDisk.Common
         /// </summary>
         public string SettingFile
         {
-            get { return settingFlie; }
-            set { settingFlie = value; }
+            get { return settingFile; }
+            set { settingFile = value; }
         }
 
         /// <summary>
@@ -573,7 +573,7 @@ namespace ElriBex.Proself.ProselfDisk.Common
 
             // The path is recorded before parsing, so a later Save() targets this file even when
             // parsing fails.
-            this.settingFlie = settingFile;
+            this.settingFile = settingFile;
             try
             {
                 sr = new StreamReader(settingFile);
@@ -987,7 +987,7 @@ namespace ElriBex.Proself.ProselfDisk.Common
         /// </summary>
         public void Save()
         {
-            this.Save(this.settingFlie);
+            this.Save(this.settingFile);
         }
 
         /// <summary>

@@ -484,17 +484,15 @@ namespace ElriBex.Proself.ProselfDisk.Common{
 
 		public void SetCreationDate (DateTime dt)
 		{
-			DateTime dt2 = dt;
 			// Stored as ISO 8601 UTC, e.g. "2020-01-02T03:04:05Z", the creationdate form.
-			fileCreationDate = dt2.ToUniversalTime ().ToString ("s") + "Z";
+			fileCreationDate = dt.ToUniversalTime ().ToString ("s") + "Z";
 		}
 
 		public void SetLastModified (DateTime dt)
 		{
-			DateTime dt2 = dt;
 			// Stored in RFC 1123 form, e.g. "Thu, 02 Jan 2020 03:04:05 GMT", the getlastmodified
 			// form.
-			fileLastModified = dt2.ToUniversalTime ().ToString ("r");
+			fileLastModified = dt.ToUniversalTime ().ToString ("r");
 		}
 
 		/// <summary>
@@ -511,56 +509,56 @@ namespace ElriBex.Proself.ProselfDisk.Common{
 
 				// Index i of the two arrays pairs a property name with its namespace; both must
 				// stay the same length and order.
-				string[] desourceList1 = new string[20];
-				string[] desourceList2 = new string[20];
+				string[] propNames = new string[20];
+				string[] nameSpaces = new string[20];
 
-				desourceList1 [0] = "resourcetype";
-				desourceList1 [1] = "creationdate";
-				desourceList1 [2] = "getlastmodified";
-				desourceList1 [3] = "getcontentlength";
-				desourceList1 [4] = "creationuser";
-				desourceList1 [5] = "modificationuser";
-				desourceList1 [6] = "MD5";
-				desourceList1 [7] = "expire";
-				desourceList1 [8] = "readonly";
-				desourceList1 [9] = "publicaddress";
-				desourceList1 [10] = "publicmode";
-				desourceList1 [11] = "encryptsha";
-				desourceList1 [12] = "suspend";
-				desourceList1 [13] = "checked-in";
+				propNames [0] = "resourcetype";
+				propNames [1] = "creationdate";
+				propNames [2] = "getlastmodified";
+				propNames [3] = "getcontentlength";
+				propNames [4] = "creationuser";
+				propNames [5] = "modificationuser";
+				propNames [6] = "MD5";
+				propNames [7] = "expire";
+				propNames [8] = "readonly";
+				propNames [9] = "publicaddress";
+				propNames [10] = "publicmode";
+				propNames [11] = "encryptsha";
+				propNames [12] = "suspend";
+				propNames [13] = "checked-in";
 
-				desourceList2 [0] = "DAV:";
-				desourceList2 [1] = "DAV:";
-				desourceList2 [2] = "DAV:";
-				desourceList2 [3] = "DAV:";
-				desourceList2 [4] = "DAV:";
-				desourceList2 [5] = "DAV:";
-				desourceList2 [6] = "http://www.elribex.co.jp/proself/";
-				desourceList2 [7] = "http://www.elribex.co.jp/proself/";
-				desourceList2 [8] = "http://www.elribex.co.jp/proself/";
-				desourceList2 [9] = "http://www.elribex.co.jp/proself/";
-				desourceList2 [10] = "http://www.elribex.co.jp/proself/";
-				desourceList2 [11] = "http://www.elribex.co.jp/proself/";
-				desourceList2 [12] = "http://www.elribex.co.jp/proself/";
-				desourceList2 [13] = "DAV:";
+				nameSpaces [0] = "DAV:";
+				nameSpaces [1] = "DAV:";
+				nameSpaces [2] = "DAV:";
+				nameSpaces [3] = "DAV:";
+				nameSpaces [4] = "DAV:";
+				nameSpaces [5] = "DAV:";
+				nameSpaces [6] = "http://www.elribex.co.jp/proself/";
+				nameSpaces [7] = "http://www.elribex.co.jp/proself/";
+				nameSpaces [8] = "http://www.elribex.co.jp/proself/";
+				nameSpaces [9] = "http://www.elribex.co.jp/proself/";
+				nameSpaces [10] = "http://www.elribex.co.jp/proself/";
+				nameSpaces [11] = "http://www.elribex.co.jp/proself/";
+				nameSpaces [12] = "http://www.elribex.co.jp/proself/";
+				nameSpaces [13] = "DAV:";
 
 				//lockinfo
-				desourceList1 [16] = "lockdiscovery";
-				desourceList1 [17] = "lockshare";
-				desourceList1 [18] = "lockaccess";
-				desourceList2 [16] = "DAV:";
-				desourceList2 [17] = "http://www.elribex.co.jp/proself/";
-				desourceList2 [18] = "http://www.elribex.co.jp/proself/";
+				propNames [16] = "lockdiscovery";
+				propNames [17] = "lockshare";
+				propNames [18] = "lockaccess";
+				nameSpaces [16] = "DAV:";
+				nameSpaces [17] = "http://www.elribex.co.jp/proself/";
+				nameSpaces [18] = "http://www.elribex.co.jp/proself/";
 
 				//file attributes
-				desourceList1 [14] = "proselfdisk-readonly";
-				desourceList1 [15] = "proselfdisk-attributes";
-				desourceList2 [14] = "http://www.elribex.co.jp/proself/";
-				desourceList2 [15] = "http://www.elribex.co.jp/proself/";
+				propNames [14] = "proselfdisk-readonly";
+				propNames [15] = "proselfdisk-attributes";
+				nameSpaces [14] = "http://www.elribex.co.jp/proself/";
+				nameSpaces [15] = "http://www.elribex.co.jp/proself/";
 
 				//foldertype
-				desourceList1 [19] = "foldertype";
-				desourceList2 [19] = "http://www.elribex.co.jp/proself/";
+				propNames [19] = "foldertype";
+				nameSpaces [19] = "http://www.elribex.co.jp/proself/";
 
 				NameValueCollection addHeaders = new NameValueCollection ();
 				// Asks the server to report writability; a "false" reply header marks the folder
@@ -568,7 +566,7 @@ namespace ElriBex.Proself.ProselfDisk.Common{
 				addHeaders.Add("X-NG-CHECK-WRITABLE", "");
 
 				fullpath = con.ReplaceUserPath (fullpath);
-				response = con.GetItemProperty (fullpath, desourceList1, desourceList2, addHeaders);
+				response = con.GetItemProperty (fullpath, propNames, nameSpaces, addHeaders);
 				stream = response.GetResponseStream ();
 
 				doc.Load (stream);
@@ -932,16 +930,16 @@ namespace ElriBex.Proself.ProselfDisk.Common{
 				if (node.HasChildNodes) {
 					FileVersioningData fdata = new FileVersioningData ();
 
-					string v = "";
-					string l = "";
-					string pp = "";
+					string versionName = "";
+					string lastModified = "";
+					string proselfPath = "";
 					long size = -1;
 					foreach (XmlNode child in node.ChildNodes)
 					{
 						if (child.LocalName == "version-name") {
-							v = child.InnerText;
+							versionName = child.InnerText;
 							// Example: base "/a/b.txt" and version "3" give "/a/b.txt/.$3$".
-							pp = string.Format ("{0}/.${1}$", baseProselfPath, child.InnerText);
+							proselfPath = string.Format ("{0}/.${1}$", baseProselfPath, child.InnerText);
 						}
 
 						if (child.LocalName == "getcontentlength") {
@@ -949,14 +947,14 @@ namespace ElriBex.Proself.ProselfDisk.Common{
 						}
 
 						if (child.LocalName == "getlastmodified") {
-							l = WebDAVConnection.ConvertLastModified (child.InnerText);
+							lastModified = WebDAVConnection.ConvertLastModified (child.InnerText);
 						}
 					}
 
-					fdata.VersionName = v;
-					fdata.Lastmodified = l;
+					fdata.VersionName = versionName;
+					fdata.Lastmodified = lastModified;
 					fdata.FileSize = size;
-					fdata.ProselfPath = pp;
+					fdata.ProselfPath = proselfPath;
 
 					if (!string.IsNullOrEmpty (fdata.ProselfPath)) {
 						result.Add (fdata);

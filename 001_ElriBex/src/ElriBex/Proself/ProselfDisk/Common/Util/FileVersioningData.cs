@@ -48,16 +48,16 @@ namespace ElriBex.Proself.ProselfDisk.Common.Util {
 				if (node.HasChildNodes) {
 					FileVersioningData fdata = new FileVersioningData ();
 
-					string v = "";
-					string l = "";
-					string pp = "";
+					string versionName = "";
+					string lastModified = "";
+					string proselfPath = "";
 					long size = -1;
 					foreach (XmlNode child in node.ChildNodes)
 					{
 						if (child.LocalName == "version-name") {
-							v = child.InnerText;
+							versionName = child.InnerText;
 							// Example: base "/a/b.txt" and version "3" give "/a/b.txt/.$3$".
-							pp = string.Format ("{0}/.${1}$", baseProselfPath, child.InnerText);
+							proselfPath = string.Format ("{0}/.${1}$", baseProselfPath, child.InnerText);
 						}
 
 						if (child.LocalName == "getcontentlength") {
@@ -65,14 +65,14 @@ namespace ElriBex.Proself.ProselfDisk.Common.Util {
 						}
 
 						if (child.LocalName == "getlastmodified") {
-							l = WebDAVConnection.ConvertLastModified (child.InnerText);
+							lastModified = WebDAVConnection.ConvertLastModified (child.InnerText);
 						}
 					}
 
-					fdata.VersionName = v;
-					fdata.Lastmodified = l;
+					fdata.VersionName = versionName;
+					fdata.Lastmodified = lastModified;
 					fdata.FileSize = size;
-					fdata.ProselfPath = pp;
+					fdata.ProselfPath = proselfPath;
 
 					if (!string.IsNullOrEmpty (fdata.ProselfPath)) {
 						result.Add (fdata);
