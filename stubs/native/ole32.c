@@ -228,7 +228,10 @@ static void secs_to_st(int64_t t, SYSTEMTIME *st)
 
 static int64_t now_secs(void)
 {
-    time_t now = time(NULL);
+    /* time() reads the coarse clock, which can lag the clock the caller reads by a tick. */
+    struct timespec ts;
+    clock_gettime(CLOCK_REALTIME, &ts);
+    time_t now = ts.tv_sec;
     struct tm tm;
     localtime_r(&now, &tm);
     return days_from_civil(tm.tm_year + 1900, tm.tm_mon + 1, tm.tm_mday) * 86400 + tm.tm_hour * 3600 + tm.tm_min * 60 + tm.tm_sec;
