@@ -7,9 +7,6 @@ namespace ElriBex.Proself.Connection
 	{
 		ITEM = 1,
 		COLLECTION = 2,
-		/// <summary>
-		/// ALL is ITEM | COLLECTION, that is 1 + 2 = 3.
-		/// </summary>
-		ALL = 3
+		ALL = ITEM | COLLECTION
 	}
 }

@@ -3191,7 +3191,7 @@ namespace ElriBex.Proself.Connection
             string[] nameSpaces = { "DAV:", "DAV:" };
             HttpWebResponse response = null;
             System.IO.Stream readStream = null;
-            long l = 0;
+            long fileSize = 0;
             try
             {
                 XmlDocument xml = new XmlDocument();
@@ -3200,8 +3200,8 @@ namespace ElriBex.Proself.Connection
                 readStream = response.GetResponseStream();
                 xml.Load(readStream);
                 readStream.Close();
-                String bools = response.Headers.Get("X-NG-QUERY-UPLOAD");
-                if (bools != null && bools == "false")
+                String queryUpload = response.Headers.Get("X-NG-QUERY-UPLOAD");
+                if (queryUpload != null && queryUpload == "false")
                 {
                     throw new InsufficientStorageException();
                 }
@@ -3233,7 +3233,7 @@ namespace ElriBex.Proself.Connection
                                             {
                                                 if (name.LocalName == props[0])
                                                 {
-                                                    l = long.Parse(name.InnerText);
+                                                    fileSize = long.Parse(name.InnerText);
                                                 }
                                                 else if (name.LocalName == props[1])
                                                 {
@@ -3247,7 +3247,7 @@ namespace ElriBex.Proself.Connection
                         }
                     }
                 }
-                return l;
+                return fileSize;
             }
             catch (WebDAVException ex)
             {
